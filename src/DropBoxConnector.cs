@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component; it only marks its GameObject.
+/// </summary>
+public class DropBoxConnector : MonoBehaviour {
+}
