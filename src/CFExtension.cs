@@ -57,7 +57,7 @@ public static class CFExtension
     /// </summary>
     /// <param name="path"></param>
     /// <returns></returns>
-    public static bool IsAllowedFile(string path)
+    public static bool IsAllowedFile(this string path)
     {
         for (int i = 0; i< ignoreList.Count; i++)
         {
@@ -74,7 +74,7 @@ public static class CFExtension
     /// </summary>
     /// <param name="path"></param>
     /// <returns></returns>
-   public  static bool IsAllowedExtension(string path)
+   public  static bool IsAllowedExtension(this string path)
     {
         // The match is case-sensitive and includes the dot, so ".PDF" or a name with no extension
         // is not allowed.
@@ -87,7 +87,7 @@ public static class CFExtension
     /// </summary>
     /// <param name="path"></param>
     /// <returns></returns>
-    public static bool IsWebPath(string path)
+    public static bool IsWebPath(this string path)
     {
         return webExtensions.Contains(Path.GetExtension(path));
     }
@@ -97,7 +97,7 @@ public static class CFExtension
     /// </summary>
     /// <param name="path"></param>
     /// <returns></returns>
-    public static bool IsWordPath(string path)
+    public static bool IsWordPath(this string path)
     {
         return wordExtensions.Contains(Path.GetExtension(path));
     }
@@ -107,7 +107,7 @@ public static class CFExtension
     /// </summary>
     /// <param name="path"></param>
     /// <returns></returns>
-    public static bool IsLibreOfficePath(string path)
+    public static bool IsLibreOfficePath(this string path)
     {
         return libreExtensions.Contains(Path.GetExtension(path));
     }
@@ -117,7 +117,7 @@ public static class CFExtension
     /// </summary>
     /// <param name="path"></param>
     /// <returns></returns>
-    public static bool IsGeoGebraPath(string path)
+    public static bool IsGeoGebraPath(this string path)
     {
         return geogebraExtensions.Contains(Path.GetExtension(path));
     }
@@ -126,7 +126,7 @@ public static class CFExtension
     /// </summary>
     /// <param name="path"></param>
     /// <returns></returns>
-    public static bool IsArchivePath(string path)
+    public static bool IsArchivePath(this string path)
     {
         return archiveExtensions.Contains(Path.GetExtension(path));
     }
@@ -135,7 +135,7 @@ public static class CFExtension
     /// </summary>
     /// <param name="path"></param>
     /// <returns></returns>
-    public static bool IsPdfPath(string path)
+    public static bool IsPdfPath(this string path)
     {
         return pdfExtensions.Contains(Path.GetExtension(path));
     }

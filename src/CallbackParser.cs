@@ -18,6 +18,7 @@ public class CallbackParser : MonoBehaviour
     void Start()
     {
         browserMobile = FindObjectOfType(typeof(BrowserMobile)) as BrowserMobile;
+        webview = FindObjectOfType<WebviewManager>();
 
         foreach (var m in typeWebview.GetMethods())
         {
