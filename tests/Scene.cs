@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using PritaDex;
 using UnityEngine;
@@ -31,9 +32,13 @@ public abstract class SceneTest : IDisposable
         Engine.RunFrame();
     }
 
+    /// <summary>Also lets the old worker end its task, so no answer reaches the next test's scene.</summary>
     public virtual void Dispose()
     {
+        GameManager manager = GameManager.Instance;
         Engine.Reset();
+        if (manager != null)
+            ((Thread)typeof(GameManager).GetField("worker", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager)).Join(30000);
         try { Directory.Delete(Root, true); } catch (IOException) { }
     }
 
