@@ -36,9 +36,9 @@ public abstract class SceneTest : IDisposable
     public virtual void Dispose()
     {
         GameManager manager = GameManager.Instance;
+        var worker = manager == null ? null : (Thread)typeof(GameManager).GetField("worker", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
         Engine.Reset();
-        if (manager != null)
-            ((Thread)typeof(GameManager).GetField("worker", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager)).Join(30000);
+        if (worker != null) worker.Join(30000);
         try { Directory.Delete(Root, true); } catch (IOException) { }
     }
 
