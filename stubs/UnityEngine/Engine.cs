@@ -200,7 +200,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-        public void StopAllCoroutines() { Engine.coroutines.RemoveAll(c => c.owner == this); }
         public static void print(object message) { Debug.Log(message); }
     }
 
@@ -246,13 +245,11 @@ namespace UnityEngine
         /// <summary>Simulated seconds since the start; each frame adds DeltaTime.</summary>
         public static double Time { get; private set; }
         public const double DeltaTime = 0.05;
-        public static int FrameCount { get; private set; }
 
         /// <summary>Runs one frame: Start for new behaviours, Update, coroutines, then the deferred destroys.</summary>
         public static void RunFrame()
         {
             Time += DeltaTime;
-            FrameCount++;
             var live = Behaviours().ToList();
             foreach (Behaviour b in live.Where(b => !b.started && b.isActiveAndEnabled && !b.destroyed))
             {
