@@ -29,7 +29,7 @@ namespace PritaDex
             while (!Application.IsQuitRequested)
             {
                 Engine.RunFrame();
-                Thread.Sleep(20);
+                Thread.Sleep((int)(Engine.DeltaTime * 1000));
             }
             return 0;
         }

@@ -26,6 +26,7 @@ public class Calendar : MonoBehaviour
     {
         clearLabels();
         CreateMonths(2014);
+        iMonth = new DateTime(System.DateTime.Now.Year, System.DateTime.Now.Month, 1);
         CreateDisplay();
     }
 
@@ -107,7 +108,7 @@ public class Calendar : MonoBehaviour
 
     /// <summary>
     /// Wraps the counter from 11 to 0 and carries the year. iMonth advances by one month, so the
-    /// grid shown follows iMonth and not the counters.
+    /// grid and the header follow iMonth and not the counters.
     /// </summary>
     public void nextMonth()
     {
@@ -118,11 +119,11 @@ public class Calendar : MonoBehaviour
             yearCounter++;
         }
 
-        headerLabel.text = iMonth.Year + " " + (System.DateTime.Now.Year + yearCounter);
+        iMonth = iMonth.AddMonths(1);
+        headerLabel.text = months[iMonth.Month - 1] + " " + iMonth.Year;
         yearCounter = 0;
 
         clearLabels();
-        iMonth = iMonth.AddMonths(1);
         CreateCalendar(iMonth);
     }
 
@@ -137,11 +138,11 @@ public class Calendar : MonoBehaviour
         }
         
 
-        headerLabel.text = iMonth.Year + " " + (System.DateTime.Now.Year + yearCounter);
+        iMonth = iMonth.AddMonths(-1);
+        headerLabel.text = months[iMonth.Month - 1] + " " + iMonth.Year;
         yearCounter = 0;
 
         clearLabels();
-        iMonth = iMonth.AddMonths(-1);
         CreateCalendar(iMonth);
     }
 
@@ -164,8 +165,7 @@ public class Calendar : MonoBehaviour
     }
 
     /// <summary>
-    /// Draws the month held in iMonth at that moment; Start calls it after CreateMonths(2014), so
-    /// iMonth is December of that year.
+    /// Draws the month held in iMonth at that moment; Start sets iMonth to today's month first.
     /// </summary>
     void CreateDisplay()
     {

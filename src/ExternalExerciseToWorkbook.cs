@@ -10,7 +10,7 @@ public class ExternalExerciseToWorkbook : PopupBehaviour
 
     public override void OnConfirm()
     {
-        SaveManager.Instance.MoveToCahier(Path.GetFileName(FilePath));
+        SaveManager.Instance.MoveToCahier(Path.GetFileName(FilePath), ContentHandler.Instance.CurrentManualID);
         SectionExercises sectionExercises = ContentHandler.Instance.CurrentScreen.GetComponent<SectionExercises>();
         if (sectionExercises != null)
         {

@@ -11,7 +11,7 @@ public class PinetCommunication : Singleton<PinetCommunication>
     public static event UserLogin OnLoginFail;
 
     /// <summary>
-    /// Starts the login; OnLoginSuccess or OnLoginFail is raised once the task has ended.
+    /// Starts the login; OnLoginSuccess or OnLoginFail is raised once the server has answered.
     /// </summary>
     public void Connect(string email, string password)
     {
@@ -37,7 +37,7 @@ public class PinetCommunication : Singleton<PinetCommunication>
         yield return new WaitUntil(() => task.IsFinished || task.IsCanceled);
         GameManager.Instance.CallMethod(() =>
         {
-            UserLogin handler = GameManager.Instance.User.IsAuthenticated ? OnLoginSuccess : OnLoginFail;
+            UserLogin handler = GameManager.Instance.User.IsAuthenticated ? OnLoginSuccess : task.IsFinished ? OnLoginFail : null;
             if (handler != null)
             {
                 handler();

@@ -158,10 +158,8 @@ public class WebviewJSRegistering : MonoBehaviour
 	private void WriteHTMLFile (JSONNode args)
 	{	
 
-		string rawHtml = args.AsJSON;
-		// AsJSON serializes the argument list. This drops its first and last character and removes
-		// the backslashes that JSON escaping puts before quotes.
-		string printHtmlContent = rawHtml.Substring (1, rawHtml.Length - 2);
+		// The first argument is the print element's outerHTML; its backslashes are removed.
+		string printHtmlContent = (string)args[0];
 
 		printHtmlContent = printHtmlContent.Replace ("\\", string.Empty);
 		printHtmlContent = "<html><head><link rel='stylesheet' type='text/css' href='communs/classe_cahier.css' /><link rel='stylesheet' type='text/css' href='communs/classe_exercice.css' /><link rel='stylesheet' type='text/css' href='reglages_locaux.css'><title>" + exerciseTitle + "</title></head><body>" + printHtmlContent + "</body></html>";

@@ -175,9 +175,8 @@ public class WebviewManager : MonoBehaviour
 		string exerciseTitle = IOOperations.GetHtmlTitle (htmlTitlePath, null);
 		Debug.Log ("exTitle = " + exerciseTitle);
 
-		// Drops the last two characters of the script result and every backslash. A result shorter
-		// than two characters makes Substring throw.
-		string printHtmlContent = rawHtml.Substring (0, rawHtml.Length - 2);
+		// Keeps the script result whole but for its backslashes.
+		string printHtmlContent = rawHtml;
 		printHtmlContent = printHtmlContent.Replace ("\\", string.Empty);
 		// The stylesheet links are relative, so print.html has to sit in the exercise's own folder
 		// for them to resolve.

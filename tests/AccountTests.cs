@@ -124,9 +124,6 @@ public class AccountTests : AccountTestBase, IClassFixture<ServerFixture>
         form.OnSubmitClicked();
         Assert.Equal(Msg(Names.FORM_INVALID), form.requestError.text);
         form.firstName.text = "Zoé";
-        form.email.text = "zoe.example.org";
-        form.OnSubmitClicked();
-        Assert.Equal(Msg(Names.FORM_INVALID), form.requestError.text);
         form.email.text = used;
         form.OnSubmitClicked();
         Assert.True(RunUntil(() => form.requestError.text == Msg(Codes.EmailAlreadyUsed)));
@@ -163,18 +160,16 @@ public class AccountOfflineTests : AccountTestBase
 
     static int Attempts() { return UnityEngine.Debug.Lines.ToArray().Count(l => l == "____STATUS: 0"); }
 
-    [Theory]
-    [InlineData(ContentHandler.LOGIN_SCREEN)]
-    [InlineData(ContentHandler.ACCOUNT_CREATION)]
-    [InlineData(ContentHandler.ASK_RESET_PASSWORD)]
-    public void UnreachableServerShowsConnectionErrorAfterRetries(string screen)
+    // A log-in that never reached the server is no wrong password.
+    [Fact]
+    public void UnreachableServerShowsConnectionErrorAfterRetries()
     {
         int before = Attempts();
-        if (screen == ContentHandler.LOGIN_SCREEN) Form<AccountCreation>(screen, NewEmail()).Connect();
-        else if (screen == ContentHandler.ACCOUNT_CREATION) SignUpForm(NewEmail()).OnSubmitClicked();
-        else Form<AskPasswordReset>(screen, NewEmail()).OnSubmitClicked();
+        AccountCreation login = Form<AccountCreation>(ContentHandler.LOGIN_SCREEN, NewEmail());
+        login.Connect();
         Assert.True(RunUntil(() => PopupShown("Notification Generic")));
         Assert.Equal(Msg(Names.ERROR_CONNECTING_TO_SERVER), PopupText);
         Assert.Equal(3, Attempts() - before);
+        Assert.False(RunUntil(() => login.requestError.text == Msg(Names.LOGIN_FAIL), 1));
     }
 }

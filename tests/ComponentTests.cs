@@ -226,23 +226,30 @@ public class ComponentTests : SceneTest
 
     // ---- J29 calendar ----
     [Fact]
-    public void CalendarShowsDecember2014AndMovesBetweenMonths()
+    public void CalendarShowsTodaysMonthAndMovesBetweenMonths()
     {
         var calendar = On<Calendar>();
         calendar.dayLabels = Enumerable.Range(0, 42).Select(i => Add<Text>("Day" + i, calendar.gameObject)).ToArray();
         calendar.headerLabel = Add<Text>("Header", calendar.gameObject);
+        calendar.dateLabel = Add<Text>("Date", calendar.gameObject);
         calendar.gameObject.SetActive(true);
         Engine.RunFrame();
-        Func<string[]> days = () => calendar.dayLabels.Select(l => l.text).ToArray();
-        Func<int, int, string[]> grid = (first, count) => Enumerable.Range(0, 42).Select(i => i >= first && i < first + count ? (i - first + 1).ToString() : null).ToArray();
+        DateTime today = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+        Action<DateTime> shows = month =>
+        {
+            int first = (int)month.DayOfWeek, count = DateTime.DaysInMonth(month.Year, month.Month);
+            Assert.Equal(Enumerable.Range(0, 42).Select(i => i >= first && i < first + count ? (i - first + 1).ToString() : null), calendar.dayLabels.Select(l => l.text));
+            Assert.Equal(month.ToString("MMMM") + " " + month.Year, calendar.headerLabel.text);
+        };
 
-        Assert.Equal(grid(1, 31), days()); // 1 December 2014 is a Monday
-        Assert.Equal(new DateTime(2014, DateTime.Now.Month, 1).ToString("MMMM") + " " + DateTime.Now.Year, calendar.headerLabel.text);
+        shows(today);
         calendar.nextMonth();
-        Assert.Equal(grid(4, 31), days()); // January 2015 starts on a Thursday
+        shows(today.AddMonths(1));
         calendar.previousMonth();
         calendar.previousMonth();
-        Assert.Equal(grid(6, 30), days()); // November 2014 starts on a Saturday
+        shows(today.AddMonths(-1));
+        calendar.CalendarItemClicked("24", new Vector3());
+        Assert.Equal("24 " + today.AddMonths(-1).ToString("MMMM") + " " + today.AddMonths(-1).Year, calendar.dateLabel.text);
     }
 
     // ---- J30 password icons ----

@@ -128,14 +128,26 @@ public class ManualTests : SceneTest, IClassFixture<ServerFixture>
         Assert.Equal(UserPath + "7/index.html", browser.Url);
         Assert.Equal(7, ContentHandler.Instance.CurrentManualID);
 
-        int scripts = browser.Scripts.Count, lines = Debug.Lines.Count;
-        browser.CallFunction("CallGetClickedItem", "doc.pdf"); // no such file: the launcher's start fails
-        Assert.Equal(scripts, browser.Scripts.Count);
-        Assert.Contains(Debug.Lines.Skip(lines), l => l.Contains("ExternalProcessLauncher"));
-
         browser.CallFunction("CallGetClickedItem", "ex1.html");
         Assert.Contains(browser.Scripts, s => s.Contains("#cahier_bouton_fermer"));
         Assert.Contains(browser.Scripts, s => s.Contains("id='" + WebviewManager.JS_BUTTON_MOVE_NAME + "'"));
+
+        // Mono's shell execute opens no document here: the "pdf" is a script that records its start.
+        string opened = Path.Combine(Root, "opened.txt");
+        File.WriteAllText(UserPath + "7/doc.pdf", "#!/bin/sh\necho \"$0\" > '" + opened + "'\n");
+        System.Diagnostics.Process.Start("chmod", "+x \"" + UserPath + "7/doc.pdf\"").WaitForExit();
+        int scripts = browser.Scripts.Count;
+        browser.CallFunction("CallGetClickedItem", "doc.pdf");
+        Assert.Equal(scripts, browser.Scripts.Count);
+        Assert.True(RunUntil(() => PopupShown("External Exercise to Move")));
+        Assert.True(RunUntil(() => File.Exists(opened), 5));
+        Assert.Equal(UserPath + "7/doc.pdf", File.ReadAllText(opened).Trim());
+
+        CurrentPopup.GetComponent<ExternalExerciseToWorkbook>().OnConfirm();
+        ExerciseItem moved = SavedXml.exercises.Single();
+        Assert.True(moved.IsInWorkbook && moved.BookID == 7);
+        Assert.True(File.Exists(moved.Filepath));
+        Assert.Equal(Path.Combine(UserPath + "7_doc", "doc.pdf"), Path.GetFullPath(moved.Filepath));
     }
 
     [Fact]
@@ -149,6 +161,9 @@ public class ManualTests : SceneTest, IClassFixture<ServerFixture>
         browser.Url = UserPath + "7/ex1.html"; // the link's own navigation
         Engine.RunFrame();
         browser.CallFunction("__cfOnItemSetted__", "ex1_answer", "42");
+        browser.CallFunction("__cfOnItemSetted__", "ex1_draft", "4");
+        browser.CallFunction("__cfOnRemoveItem__", "ex1_draft"); // from the store the page uses
+        Assert.Equal(new[] { "ex1_answer" }, Storage(UserPath + "HTML_Local_Storage_Temp.cfm").Keys);
 
         browser.CallFunction("CallMoveToCahier");
         string copy = UserPath + "7_ex1";
@@ -161,7 +176,7 @@ public class ManualTests : SceneTest, IClassFixture<ServerFixture>
         Assert.Equal(DateTime.Today, moved.DateTimeCompleted.Date);
         Assert.Equal(Path.Combine(copy, "ex1.html"), Path.GetFullPath(moved.Filepath));
 
-        Assert.True(Storage(UserPath + "HTML_Local_Storage.cfm").ContainsKey("ex1_answer"));
+        Assert.Equal(new[] { "ex1_answer" }, Storage(UserPath + "HTML_Local_Storage.cfm").Keys);
         Assert.Empty(Storage(UserPath + "HTML_Local_Storage_Temp.cfm"));
     }
 

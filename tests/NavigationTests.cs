@@ -1,4 +1,7 @@
+using System.Collections;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using PritaDex;
 using UnityEngine;
 using UnityEngine.UI;
@@ -83,11 +86,22 @@ public class NavigationTests : SceneTest
             Assert.Equal(1, closed);
             Assert.False(Application.IsQuitRequested);
 
-            Left.OnQuitClicked();
-            CurrentPopup.GetComponent<PopupBehaviour>().OnConfirm();
+            // confirmed after one second of the engine's time, which must last a second of the start's
+            Left.StartCoroutine(ConfirmQuitAfterOneSecond());
+            Stopwatch clock = Stopwatch.StartNew();
+            Thread start = new Thread(() => Program.Run());
+            start.Start();
+            Assert.True(start.Join(10000));
             Assert.True(Application.IsQuitRequested);
-            Assert.Equal(0, Program.Run());
+            Assert.InRange(clock.Elapsed.TotalSeconds, 0.8, 3);
         }
         finally { PopupHandler.OnPopupClose -= onClose; }
+    }
+
+    static IEnumerator ConfirmQuitAfterOneSecond()
+    {
+        yield return new WaitForSeconds(1);
+        Left.OnQuitClicked();
+        CurrentPopup.GetComponent<PopupBehaviour>().OnConfirm();
     }
 }

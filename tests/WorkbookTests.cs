@@ -117,6 +117,31 @@ public class WorkbookTests : SceneTest
         Assert.Equal("dimanche 13 décembre 2026", Book.dayLabel.text);
     }
 
+    // J12, J21: the task thread saves the list while the main thread saves a move; reads wait too.
+    [Fact]
+    public void SavesFromTwoThreadsTakeTurns()
+    {
+        AddToWorkbook("Ex");
+        var errors = new List<Exception>();
+        Action save = () =>
+        {
+            try
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    SaveManager.Instance.SaveExercisesXML();
+                    Saver.LoadFromDisk<SaveManager.SaveContents>(SaveManager.Instance.XMLExercises);
+                }
+            }
+            catch (Exception e) { lock (errors) errors.Add(e); }
+        };
+        var worker = new System.Threading.Thread(() => save());
+        worker.Start();
+        save();
+        worker.Join();
+        Assert.Empty(errors);
+    }
+
     // J22
     [Fact]
     public void TeacherCommentsPerPageAreSavedAndQuitReturnsToTheDay()
@@ -160,8 +185,9 @@ public class WorkbookTests : SceneTest
         Assert.Equal(255, Alpha("Problème"));
     }
 
-    // J22: back stops at page 0, next stops at the page showing .pagefin, restart goes back to page 0,
-    // and leaving the default text does not mark the exercise corrected.
+    // J22: back stops at page 0; the page's answer to the .pagefin check comes on a later frame, and next
+    // still reaches the last of 3 pages, then stops there; one comment a page; restart goes back to page 0;
+    // leaving the default text does not mark the exercise corrected.
     [Fact]
     public void PagesStopAtEndsAndDefaultCommentIsNoCorrection()
     {
@@ -171,17 +197,31 @@ public class WorkbookTests : SceneTest
         Engine.RunFrame();
         var browser = Screen<Browser>();
         var webview = Screen<WebviewManager>();
+        InputField comment = webview.commentBox.commentInput;
+        int shown = 0;
+        // the page shows .pagefin on its last page, 2
+        browser.AnswerScript = script => script == "$('.pagefin').css('display')" ? (shown == 2 ? "block" : "none") : "";
 
         browser.CallFunction("CallClickedBack");
         Assert.Equal(0, webview.CurrentPage);
-        browser.CallFunction("CallClickedNext");
-        browser.AnswerScript = script => script == "$('.pagefin').css('display')" ? "block" : "";
-        browser.CallFunction("CallClickedNext");
-        Assert.Equal(1, webview.CurrentPage);
-
         webview.commentBox.commentInput.text = "Observations:  ";
         webview.commentBox.OnEndTyping();
         Assert.False(item.IsCorrected);
+        for (shown = 1; shown <= 2; shown++)
+        {
+            browser.CallFunction("CallClickedNext");
+            Engine.RunFrame();
+            Assert.Equal(shown, webview.CurrentPage);
+            Assert.Equal("Observations: ", comment.text);
+            comment.text = "Observations: page " + shown;
+            webview.commentBox.OnEndTyping();
+        }
+        shown = 2;
+        browser.CallFunction("CallClickedNext");
+        Engine.RunFrame();
+        Assert.Equal(2, webview.CurrentPage);
+        Assert.Equal("Observations: page 2", comment.text);
+        Assert.Equal(new[] { "Observations:  ", "Observations: page 1", "Observations: page 2" }, item.TeachersComments);
 
         browser.CallFunction("CallAttachCallbacksToExercise");
         Assert.Equal(0, webview.CurrentPage);
@@ -263,6 +303,7 @@ public class WorkbookTests : SceneTest
     {
         string page = AddToWorkbook("Ex").Filepath;
         Browser browser = JSRegistering(Section.EXERCISES, page).GetComponent<Browser>();
+        Engine.RunFrame();
         foreach (string call in new[] { "#cahier_bouton_fermer').click(function () { onClickOnQuit()",
                  "#cahier_bouton_imprimer').click(function () { onClickOnPrint(", "#cahier_bouton_revenir').click(function () { onClickOnRestart(",
                  "#cahier_bouton_reset').click(function () { onClickOnErase (" })
@@ -270,9 +311,9 @@ public class WorkbookTests : SceneTest
         int insert = browser.Scripts.FindIndex(s => s.Contains("id='cahier_bouton_move'") && s.Contains("insertBefore('#cahier_bouton_fermer')"));
         Assert.True(insert >= 0 && browser.Scripts.IndexOf("$('#cahier_bouton_move').click(function () { onClickOnMove()})") > insert);
 
-        browser.CallFunction("onClickOnPrint", "<div id='print'>12 + 30 = 42</div>");
+        browser.CallFunction("onClickOnPrint", "<div id=\"print\">12 + 30 = 42</div>");
         string print = Path.Combine(Path.GetDirectoryName(page), "print.html");
-        Assert.Contains("<div id='print'>12 + 30 = 42</div>", File.ReadAllText(print));
+        Assert.Contains("<body><div id=\"print\">12 + 30 = 42</div></body>", File.ReadAllText(print));
         Assert.Contains(print, Application.OpenedURLs);
     }
 

@@ -156,7 +156,7 @@ namespace PritaDex
         {
             string jsInstructions = string.Empty;
             InitWebStorageContent(ref jsInstructions);
-            OverrideWebStorageAPI(ref jsInstructions, SetItem, RemoveItem, Clear);
+            OverrideWebStorageAPI(ref jsInstructions, SetItem, RemoveItemFromCurrentSave, Clear);
             ExecuteJsCode(ref jsInstructions, OnStorageOverrided);
 
             yield break;
@@ -251,6 +251,15 @@ namespace PritaDex
         void Clear()
         {
             m_save.Clear();
+            WriteSave(m_save);
+        }
+
+        /// <summary>
+        /// Supprime la valeur associée à la clé dans la sauvegarde en cours (removeItem de la page).
+        /// </summary>
+        void RemoveItemFromCurrentSave(string key)
+        {
+            m_save.Remove(key);
             WriteSave(m_save);
         }
 

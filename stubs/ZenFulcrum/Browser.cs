@@ -1,13 +1,11 @@
 // Stand-in for the ZenFulcrum Embedded Browser plug-in (a renderer): no page is drawn or run. Setting Url
-// loads on the next frame (ready, WhenReady callbacks, onLoad), scripts are recorded and answered by the host,
-// and the host calls the registered functions as the page would.
+// loads on the next frame (ready, WhenReady callbacks, onLoad), scripts are recorded and answered by the host
+// on the next frame, as the page would run them, and the host calls the registered functions as the page would.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace ZenFulcrum.EmbeddedBrowser
@@ -19,6 +17,7 @@ namespace ZenFulcrum.EmbeddedBrowser
         private readonly List<string> history = new List<string>();
         private readonly List<Action> whenReady = new List<Action>();
         private readonly Dictionary<string, Action<JSONNode>> functions = new Dictionary<string, Action<JSONNode>>();
+        private readonly List<KeyValuePair<string, Promise<JSONNode>>> pendingScripts = new List<KeyValuePair<string, Promise<JSONNode>>>();
 
         public event Action<JSONNode> onLoad;
 
@@ -39,6 +38,12 @@ namespace ZenFulcrum.EmbeddedBrowser
 
         private void Update()
         {
+            List<KeyValuePair<string, Promise<JSONNode>>> scripts = new List<KeyValuePair<string, Promise<JSONNode>>>(pendingScripts);
+            pendingScripts.Clear();
+            foreach (KeyValuePair<string, Promise<JSONNode>> script in scripts)
+            {
+                script.Value.Resolve(new JSONNode(AnswerScript(script.Key)));
+            }
             if (!loading) return;
             loading = false;
             ready = true;
@@ -72,7 +77,9 @@ namespace ZenFulcrum.EmbeddedBrowser
         public IPromise<JSONNode> EvalJS(string script, string scriptURL = "scripted command")
         {
             Scripts.Add(script);
-            return new Promise<JSONNode>(new JSONNode(AnswerScript(script)));
+            Promise<JSONNode> promise = new Promise<JSONNode>();
+            pendingScripts.Add(new KeyValuePair<string, Promise<JSONNode>>(script, promise));
+            return promise;
         }
 
         public void RegisterFunction(string name, Action<JSONNode> callback)
@@ -98,17 +105,26 @@ namespace ZenFulcrum.EmbeddedBrowser
         void Done();
     }
 
-    /// <summary>An already resolved promise.</summary>
+    /// <summary>A promise the browser resolves when the page has run the script.</summary>
     public class Promise<T> : IPromise<T>
     {
-        private readonly T value;
-
-        public Promise(T value) { this.value = value; }
+        private T value;
+        private bool resolved;
+        private readonly List<Action<T>> callbacks = new List<Action<T>>();
 
         public IPromise<T> Then(Action<T> onResolved)
         {
-            onResolved(value);
+            if (resolved) onResolved(value);
+            else callbacks.Add(onResolved);
             return this;
+        }
+
+        internal void Resolve(T result)
+        {
+            value = result;
+            resolved = true;
+            foreach (Action<T> callback in callbacks) callback(result);
+            callbacks.Clear();
         }
 
         public void Done() { }
@@ -138,7 +154,6 @@ namespace ZenFulcrum.EmbeddedBrowser
         public JSONNode this[int index]
         {
             get { return index >= 0 && index < items.Count ? items[index] : new JSONNode(NodeType.Invalid); }
-            set { if (index == items.Count) items.Add(value); else items[index] = value; }
         }
 
         public JSONNode this[string key]
@@ -165,47 +180,11 @@ namespace ZenFulcrum.EmbeddedBrowser
         }
 
         public static implicit operator JSONNode(string value) { return new JSONNode(value); }
-        public static implicit operator JSONNode(double value) { return new JSONNode(value); }
-        public static implicit operator JSONNode(bool value) { return new JSONNode(value); }
 
         public static explicit operator string(JSONNode node)
         {
             if (node == null) return null;
             return node.Type == NodeType.String ? (string)node.value : node.AsJSON;
-        }
-
-        // host side: used by the start and tests, not by src
-        public static JSONNode Parse(string json)
-        {
-            try
-            {
-                JsonTextReader reader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None };
-                return FromToken(JToken.ReadFrom(reader));
-            }
-            catch (JsonException)
-            {
-                return new JSONNode(NodeType.Invalid);
-            }
-        }
-
-        private static JSONNode FromToken(JToken token)
-        {
-            switch (token.Type)
-            {
-                case JTokenType.Object:
-                    JSONNode obj = new JSONNode(NodeType.Object);
-                    foreach (JProperty p in ((JObject)token).Properties()) obj[p.Name] = FromToken(p.Value);
-                    return obj;
-                case JTokenType.Array:
-                    JSONNode array = new JSONNode(NodeType.Array);
-                    foreach (JToken t in token) array.items.Add(FromToken(t));
-                    return array;
-                case JTokenType.Integer:
-                case JTokenType.Float: return new JSONNode((double)token);
-                case JTokenType.String: return new JSONNode((string)token);
-                case JTokenType.Boolean: return new JSONNode((bool)token);
-                default: return new JSONNode(NodeType.Null);
-            }
         }
     }
 }
