@@ -1,3 +1,4 @@
+// J4-J8: create an account, log in, reset the password, log out, server unreachable.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -1,4 +1,4 @@
-// Issue 6 (J14-J20, J23): the exercises screen, imports through the real Windows Forms dialog,
+// J14-J20, J23: the exercises screen, imports through the real Windows Forms dialog,
 // delete, open, print and reimport, for a user set on GameManager.
 using System;
 using System.Collections.Generic;

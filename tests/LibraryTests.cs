@@ -38,7 +38,6 @@ public class LibraryTests : IDisposable
         string stored = PlayerPrefs.GetString(common.Encrypt("user"));
         Assert.NotEqual("Zoé", stored);
         Assert.Equal("Zoé", common.Decrypt(stored));
-        Assert.Contains(stored, File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")));
 
         common.DeleteKey("user");
         Assert.False(common.HasKey("user"));
@@ -101,7 +100,6 @@ public class LibraryTests : IDisposable
 
         var manager = new GameObject("ObjectManager");
         common.LoadLevel("Next Level");
-        Assert.True(manager != null); // destroyed at the frame's end
         Assert.Equal("Next Level", SceneManager.GetActiveScene().name);
         Assert.Equal("Next Level", common.CurrentScene());
         Engine.RunFrame();

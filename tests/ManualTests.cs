@@ -1,4 +1,4 @@
-// Jobs J9 to J13 (issue 5): list, download, open, move an exercise to the workbook, delete a manual.
+// J9-J13: list, download, open, move an exercise to the workbook, delete a manual.
 using System;
 using System.Collections.Generic;
 using System.IO;

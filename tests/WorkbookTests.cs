@@ -1,4 +1,5 @@
-// Issue 7: workbook days (J21), teacher comments (J22), page storage (J24), WebviewJSRegistering (J25).
+// J21-J25: workbook days (J21), saves taking turns (J12, J21), teacher comments (J22), page storage (J24),
+// WebviewJSRegistering (J25).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,8 +12,6 @@ using ZenFulcrum.EmbeddedBrowser;
 
 public class WorkbookTests : SceneTest
 {
-    static readonly DateTime Monday = new DateTime(2026, 12, 14, 10, 0, 0);
-
     public WorkbookTests() { GameManager.Instance.User.Id = 42; }
 
     /// <summary>Writes &lt;user&gt;/name/name.html, moves it to the workbook, dated `done` when given.</summary>
@@ -62,14 +61,16 @@ public class WorkbookTests : SceneTest
             return ((Dictionary<string, byte[]>)new BinaryFormatter().Deserialize(file)).Keys.OrderBy(k => k).ToArray();
     }
 
-    // J21
+    // J21: the latest day first; days are calendar days whatever the time; previous and next go to the
+    // nearest day with work; buttons are half-alpha until corrected.
     [Fact]
     public void BookViewShowsLatestDayThenPreviousAndNext()
     {
-        AddToWorkbook("Dictée", DateTime.Today.AddDays(-1).AddHours(9));
-        ExerciseItem corrected = AddToWorkbook("Calcul");
+        AddToWorkbook("Dictée", DateTime.Today.AddMinutes(-1));
+        AddToWorkbook("Vieux", DateTime.Today.AddDays(-4));
+        ExerciseItem corrected = AddToWorkbook("Calcul", DateTime.Today.AddMinutes(1));
         corrected.IsCorrected = true;
-        AddToWorkbook("Lecture");
+        AddToWorkbook("Lecture", DateTime.Today.AddHours(23));
         Load(ContentHandler.WORKBOOK_BOOK_VIEW);
 
         Assert.Equal(DateFrench.ConvertDateToString(DateTime.Today), Book.dayLabel.text);
@@ -83,38 +84,18 @@ public class WorkbookTests : SceneTest
         Engine.RunFrame();
         Assert.Equal(DateFrench.ConvertDateToString(DateTime.Today.AddDays(-1)), Book.dayLabel.text);
         Assert.Equal(new[] { "Dictée" }, Titles());
+        Book.OnPreviousClicked();
+        Engine.RunFrame();
+        Assert.Equal(DateFrench.ConvertDateToString(DateTime.Today.AddDays(-4)), Book.dayLabel.text);
         Assert.False(Book.buttonPrev.interactable);
         Assert.True(Book.buttonNext.interactable);
 
         Book.OnNextClicked();
         Engine.RunFrame();
-        Assert.Equal(new[] { "Calcul", "Lecture" }, Titles());
-    }
-
-    // J21: days are calendar days whatever the time; previous and next go to the nearest day with work.
-    [Fact]
-    public void WorkbookDaysAreCalendarDaysAndStepsGoToNearest()
-    {
-        AddToWorkbook("b", Monday.Date.AddMinutes(1));
-        AddToWorkbook("a", Monday.Date.AddHours(23));
-        AddToWorkbook("c", Monday.Date.AddMinutes(-1));
-        AddToWorkbook("d", Monday.AddDays(-4));
-        Load(ContentHandler.WORKBOOK_BOOK_VIEW);
-        Assert.Equal("lundi 14 décembre 2026", Book.dayLabel.text);
-        Assert.Equal(new[] { "a", "b" }, Titles());
-
-        Book.OnPreviousClicked();
-        Engine.RunFrame();
-        Assert.Equal("dimanche 13 décembre 2026", Book.dayLabel.text);
-        Assert.Equal(new[] { "c" }, Titles());
-
-        Book.OnPreviousClicked();
-        Engine.RunFrame();
-        Assert.Equal("jeudi 10 décembre 2026", Book.dayLabel.text);
-        Assert.False(Book.buttonPrev.interactable);
-
+        Assert.Equal(new[] { "Dictée" }, Titles());
         Book.OnNextClicked();
-        Assert.Equal("dimanche 13 décembre 2026", Book.dayLabel.text);
+        Engine.RunFrame();
+        Assert.Equal(new[] { "Calcul", "Lecture" }, Titles());
     }
 
     // J12, J21: the task thread saves the list while the main thread saves a move; reads wait too.
