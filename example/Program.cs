@@ -118,8 +118,7 @@ namespace PritaDex
             GameObject manualButton = Prefab("Prefabs/Buttons/Manual Button");
             ManualButton manualScript = manualButton.AddComponent<ManualButton>();
             manualScript.button = manualButton.AddComponent<Button>();
-            manualScript.titleText = Add<Text>(manualButton, "Title");
-            manualScript.downloadedIcon = Node(manualButton, "Downloaded Icon");
+            Add<Text>(manualButton, "Title");
             manualScript.deleteButton = Add<Button>(manualButton, "Delete Button");
 
             SectionManuals manuals = Prefab(SCREENS + "Manuals - Selection").AddComponent<SectionManuals>();

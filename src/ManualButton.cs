@@ -7,8 +7,6 @@ using UnityEngine.UI;
 /// </summary>
 public class ManualButton : MonoBehaviour
 {
-    public Text titleText;
-    public GameObject downloadedIcon;
     public Button button;
     public Button deleteButton;
 
@@ -19,13 +17,11 @@ public class ManualButton : MonoBehaviour
     /// <summary>The folder the manual is unzipped into.</summary>
     public string ManualFolderPath { get { return Manual.PathToFolder; } }
 
-    /// <summary>Shows the manual's title and whether it is downloaded, and binds the buttons.</summary>
+    /// <summary>Shows whether the manual is downloaded, and binds the buttons.</summary>
     public void Setup(int id)
     {
         manualId = id;
         ManualItem manual = Manual;
-        titleText.text = manual.Title;
-        downloadedIcon.SetActive(manual.IsDownloaded);
         button.onClick.RemoveAllListeners();
         button.onClick.AddListener(OnClick);
         deleteButton.onClick.RemoveAllListeners();

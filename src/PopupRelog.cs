@@ -8,11 +8,6 @@ public class PopupRelog : PopupBehaviour
 {
     public Text instructionsText;
 
-    /// <summary>
-    /// The task that met the expired token.
-    /// </summary>
-    private Task expiredTask;
-
     public void SetInstructionsText(string text)
     {
         instructionsText.text = text;
@@ -20,7 +15,6 @@ public class PopupRelog : PopupBehaviour
 
     public void Init(Task task)
     {
-        expiredTask = task;
     }
 
     public override void OnConfirm()

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using ZenFulcrum.EmbeddedBrowser;
 
@@ -21,7 +22,7 @@ public class ManualTests : SceneTest, IClassFixture<ServerFixture>
 
     static string UserPath { get { return SaveManager.Instance.LocalUserPath; } }
     static ManualButton[] Buttons { get { return Screen<SectionManuals>().content.GetComponentsInChildren<ManualButton>(); } }
-    static string[] Titles { get { return Buttons.Select(b => b.titleText.text).ToArray(); } }
+    static string[] Titles { get { return Buttons.Select(b => b.GetComponentInChildren<Text>().text).ToArray(); } }
     static SaveManager.SaveContents SavedXml { get { return Saver.LoadFromDisk<SaveManager.SaveContents>(SaveManager.Instance.XMLExercises); } }
 
     /// <summary>Signs up and logs in through PinetCommunication (the sign-up form would log in twice).</summary>
@@ -42,7 +43,7 @@ public class ManualTests : SceneTest, IClassFixture<ServerFixture>
 
     static void DownloadCalcul()
     {
-        Buttons.Single(b => b.titleText.text == "Calcul").OnClick();
+        Buttons.Single(b => b.GetComponentInChildren<Text>().text == "Calcul").OnClick();
         Assert.True(RunUntil(() => Titles[0] == "Calcul"));
     }
 
@@ -112,9 +113,8 @@ public class ManualTests : SceneTest, IClassFixture<ServerFixture>
         Assert.True(SavedXml.manuals.Single(m => m.ID == 7).IsDownloaded);
         Engine.RunFrame(); // the old buttons go at the end of the refresh's frame
         Assert.Equal(new[] { "Calcul", "Zèbres", "Addition" }, Titles);
-        Assert.True(Buttons[0].downloadedIcon.activeSelf);
         Assert.True(Buttons[0].deleteButton.gameObject.activeSelf);
-        Assert.False(Buttons[1].downloadedIcon.activeSelf);
+        Assert.False(Buttons[1].deleteButton.gameObject.activeSelf);
     }
 
     [Fact]
