@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 /// </summary>
 public abstract class FieldValidation : MonoBehaviour
 {
-    private static readonly Regex EMAIL_PATTERN = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+    private static readonly Regex emailPattern = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 
     public InputField email;
     public InputField password;
@@ -30,7 +30,7 @@ public abstract class FieldValidation : MonoBehaviour
     {
         requestError.text = string.Empty;
         bool valid = IsFilled(email) && IsFilled(password) && IsFilled(firstName) && IsFilled(lastName)
-            && (email == null || EMAIL_PATTERN.IsMatch(email.text));
+            && (email == null || emailPattern.IsMatch(email.text));
         if (valid)
         {
             RequestToServer();

@@ -20,8 +20,11 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public static GameManager Instance { get { return instance; } }
 
-    public pi_user User { get; private set; }
-    public pi_config Config { get; private set; }
+    private pi_user user;
+    public pi_user User { get { return user; } }
+
+    private pi_config config;
+    public pi_config Config { get { return config; } }
 
     public string PersistenteDataPath
     {
@@ -49,9 +52,9 @@ public class GameManager : MonoBehaviour
     private void Awake()
     {
         instance = this;
-        Config = new pi_config("config");
-        Config.LoadConfig();
-        User = new pi_user(0, Config.Pref.LastLogin, string.Empty, string.Empty, true);
+        config = new pi_config("config");
+        config.LoadConfig();
+        user = new pi_user(0, config.Pref.LastLogin, string.Empty, string.Empty, true);
 
         running = true;
         worker = new Thread(RunTasks);

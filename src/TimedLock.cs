@@ -6,7 +6,7 @@ using System.Threading;
 /// </summary>
 public struct TimedLock : IDisposable
 {
-    private static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(10);
+    private static readonly TimeSpan timeout = TimeSpan.FromSeconds(10);
 
     private readonly object _target;
 
@@ -20,9 +20,9 @@ public struct TimedLock : IDisposable
     /// </summary>
     public static TimedLock Lock(object o)
     {
-        if (!Monitor.TryEnter(o, TIMEOUT))
+        if (!Monitor.TryEnter(o, timeout))
         {
-            throw new TimeoutException("TimedLock: lock not acquired within " + TIMEOUT.TotalSeconds + " s.");
+            throw new TimeoutException("TimedLock: lock not acquired within " + timeout.TotalSeconds + " s.");
         }
         return new TimedLock(o);
     }
