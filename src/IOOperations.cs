@@ -25,7 +25,7 @@ public static class IOOperations
             if (File.Exists(path))
             {
                 Match match = titleRegex.Match(File.ReadAllText(path));
-                string title = match.Success ? WebUtility.HtmlDecode(match.Groups[1].Value).Trim() : "";
+                string title = match.Success ? WebUtility.HtmlDecode(match.Groups[1].Value).Trim() : string.Empty;
                 if (title.Length > 0)
                 {
                     return title;
