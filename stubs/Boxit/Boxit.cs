@@ -10,13 +10,10 @@ using UnityEngine;
 
 namespace Boxit
 {
-    public enum ROOT { AutoDetect, Dropbox, Sandbox }
+    public enum ROOT { AutoDetect }
 
     public class oAuthToken
     {
-        public string Token;
-
-        public oAuthToken(string token) { Token = token; }
     }
 
     public class MetaData
@@ -67,7 +64,7 @@ namespace Boxit
             return Request(id =>
             {
                 IsLinked = !string.IsNullOrEmpty(LocalFolder) && Directory.Exists(LocalFolder);
-                if (IsLinked) onSuccess(id, new oAuthToken("local:" + LocalFolder));
+                if (IsLinked) onSuccess(id, new oAuthToken());
                 else Fail(onFailure, id, "No Dropbox folder: " + LocalFolder);
             });
         }

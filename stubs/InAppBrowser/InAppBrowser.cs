@@ -1,5 +1,5 @@
 // Stand-in for the InAppBrowser mobile plug-in (a native web view): nothing is shown; the scripts sent to the
-// page and the file opened are recorded, and the bridge's events are raised by the host as the page would.
+// page are recorded, and the bridge's events are raised by the host as the page would.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -12,9 +12,8 @@ public class InAppBrowser
         public bool webContentsDebuggingEnabled;
     }
 
-    // host side: used by the start and tests, not by src
+    // host side: used by the tests, not by src
     public static List<string> ExecutedScripts = new List<string>();
-    public static string LastOpenedFile;
 
     public static void ExecuteJS(string script)
     {
@@ -23,7 +22,6 @@ public class InAppBrowser
 
     public static void OpenLocalFile(string path, DisplayOptions options)
     {
-        LastOpenedFile = path;
     }
 }
 

@@ -257,7 +257,7 @@ namespace UnityEngine
         public void SetTrigger(string name) { Triggers.Add(name); }
     }
 
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
+    public enum TextureFormat { RGB24 = 3 }
 
     /// <summary>A texture kept as pixels; EncodeToPNG writes a real PNG through System.Drawing.</summary>
     public class Texture2D : Object
@@ -295,16 +295,15 @@ namespace UnityEngine
     /// <summary>Loads file URLs at once (the only ones the program asks for).</summary>
     public class WWW : CustomYieldInstruction
     {
-        public byte[] bytes { get; private set; }
-        public string error { get; private set; }
-        public bool isDone { get { return true; } }
+        readonly byte[] bytes;
         public string text { get { return bytes == null ? string.Empty : System.Text.Encoding.UTF8.GetString(bytes); } }
         public override bool keepWaiting { get { return false; } }
 
         public WWW(string url)
         {
+            // A file that cannot be read leaves the text empty.
             try { bytes = File.ReadAllBytes(new Uri(url).LocalPath); }
-            catch (Exception e) { error = e.Message; }
+            catch (Exception) { }
         }
     }
 }

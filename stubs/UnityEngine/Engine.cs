@@ -50,7 +50,6 @@ namespace UnityEngine
         internal bool building;
         internal bool active = true;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -112,7 +111,6 @@ namespace UnityEngine
         public T GetComponent<T>() { return components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault(); }
         public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
         public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>(false).FirstOrDefault(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
@@ -140,9 +138,7 @@ namespace UnityEngine
         public GameObject gameObject { get { return go; } }
         public Transform transform { get { return go.transform; } }
         public new string name { get { return go.name; } set { go.name = value; } }
-        public string tag { get { return go.tag; } set { go.tag = value; } }
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
@@ -186,15 +182,9 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        [SerializeField] bool isEnabled = true;
         internal bool awoken, onEnabled, started;
 
-        public bool enabled
-        {
-            get { return isEnabled; }
-            set { if (isEnabled != value) { isEnabled = value; Engine.UpdateActivation(gameObject); } }
-        }
-        public bool isActiveAndEnabled { get { return isEnabled && gameObject.activeInHierarchy; } }
+        public bool isActiveAndEnabled { get { return gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -334,9 +324,8 @@ namespace UnityEngine
             {
                 if (b.destroyed) continue;
                 if (active && !b.awoken) { b.awoken = true; Send(b, "Awake"); }
-                bool shouldBeEnabled = active && b.enabled;
-                if (shouldBeEnabled && !b.onEnabled) { b.onEnabled = true; Send(b, "OnEnable"); }
-                else if (!shouldBeEnabled && b.onEnabled) { b.onEnabled = false; Send(b, "OnDisable"); }
+                if (active && !b.onEnabled) { b.onEnabled = true; Send(b, "OnEnable"); }
+                else if (!active && b.onEnabled) { b.onEnabled = false; Send(b, "OnDisable"); }
             }
             foreach (Transform child in go.transform) UpdateActivation(child.gameObject);
         }
