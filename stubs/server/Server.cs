@@ -2,9 +2,8 @@
 // pinet-connexion.php, pinet-account-reset.php, pinet-manuals.php, pinet-manual.php).
 // Plain HTTP/1.1 with keep-alive over TcpListener on 127.0.0.1, as src/pinet.cs talks it.
 // Usage: PritaDexServer.exe <port> <dataFolder>
-// Data folder: accounts.json (accounts, salted SHA-256 passwords), downloads.json (download counts),
-// manuals/<id>/manual.json (Title, SchoolYear, Discipline, AccessExpirationDate, Downloadable)
-// beside the manual's pages.
+// Data folder: accounts.json (accounts, salted SHA-256 passwords), manuals/<id>/manual.json (Title,
+// SchoolYear, Discipline, AccessExpirationDate, Downloadable) beside the manual's pages.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,12 +36,10 @@ public static class Server
 {
     static string dataDir;
     static List<Account> accounts = new List<Account>();
-    static Dictionary<int, int> downloads = new Dictionary<int, int>();
     static readonly Dictionary<string, int> tokens = new Dictionary<string, int>();
     static readonly object sync = new object();
 
     static string AccountsFile => Path.Combine(dataDir, "accounts.json");
-    static string DownloadsFile => Path.Combine(dataDir, "downloads.json");
     static string ManualsDir => Path.Combine(dataDir, "manuals");
 
     public static int Main(string[] args)
@@ -55,7 +52,6 @@ public static class Server
         dataDir = Path.GetFullPath(args[1]);
         Directory.CreateDirectory(dataDir);
         if (File.Exists(AccountsFile)) accounts = JsonConvert.DeserializeObject<List<Account>>(File.ReadAllText(AccountsFile)) ?? accounts;
-        if (File.Exists(DownloadsFile)) downloads = JsonConvert.DeserializeObject<Dictionary<int, int>>(File.ReadAllText(DownloadsFile)) ?? downloads;
 
         var listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
@@ -113,10 +109,6 @@ public static class Server
                     net.Write(h, 0, h.Length);
                     net.Write(r.Body, 0, r.Body.Length);
                     net.Flush();
-
-                    headers.TryGetValue("Connection", out string conn);
-                    if (request[2] == "HTTP/1.0" && !"keep-alive".Equals(conn, StringComparison.OrdinalIgnoreCase)) return;
-                    if ("close".Equals(conn, StringComparison.OrdinalIgnoreCase)) return;
                 }
             }
         }
@@ -229,7 +221,6 @@ public static class Server
         tokens[token] = a.Id;
         var r = Response.Json(new { Code = (int)ErrorCodes.Success, ReturnObject = new { a.Id, a.FirstName, a.LastName } });
         r.Cookies.Add("token=" + token + "; path=/");
-        r.Cookies.Add("PHPSESSID=" + RandomHex(16) + "; path=/");
         return r;
     }
 
@@ -252,13 +243,12 @@ public static class Server
                 ["Discipline"] = (string)m["Discipline"] ?? "",
                 ["AccessExpirationDate"] = (string)m["AccessExpirationDate"] ?? "",
                 ["Downloadable"] = (bool?)m["Downloadable"] ?? true,
-                ["DownloadCount"] = downloads.TryGetValue(id, out int n) ? n : 0,
             });
         }
         return list;
     }
 
-    // The manual's folder as a zip (relative paths, without manual.json); counts the download.
+    // The manual's folder as a zip (relative paths, without manual.json).
     static Response ZipManual(string noManu)
     {
         string dir = Path.Combine(ManualsDir, noManu);
@@ -275,8 +265,6 @@ public static class Server
             foreach (string d in Directory.GetDirectories(dir, "*", SearchOption.AllDirectories))
                 if (!Directory.EnumerateFileSystemEntries(d).Any()) zip.CreateEntry(d.Substring(dir.Length + 1).Replace('\\', '/') + "/");
         }
-        downloads[id] = (downloads.TryGetValue(id, out int n) ? n : 0) + 1;
-        File.WriteAllText(DownloadsFile, JsonConvert.SerializeObject(downloads));
         return new Response { Type = "application/zip", Body = mem.ToArray() };
     }
 }
