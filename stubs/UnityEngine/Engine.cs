@@ -72,7 +72,14 @@ namespace UnityEngine
         }
 
         /// <summary>True for a prefab or placeholder kept by Resources, or anything under one.</summary>
-        internal bool InAsset { get { Transform p = transform.parent; return isAsset || (p != null && p.gameObject.InAsset); } }
+        internal bool InAsset
+        {
+            get
+            {
+                Transform p = transform.parent;
+                return isAsset || (p != null && p.gameObject.InAsset);
+            }
+        }
 
         public void SetActive(bool value)
         {
@@ -251,7 +258,11 @@ namespace UnityEngine
             foreach (Coroutine co in coroutines.ToList())
             {
                 if (co.done) continue;
-                if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) { co.done = true; continue; }
+                if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy)
+                {
+                    co.done = true;
+                    continue;
+                }
                 if (co.waitingFor == null || co.waitingFor()) Step(co);
             }
             coroutines.RemoveAll(c => c.done);
@@ -323,9 +334,21 @@ namespace UnityEngine
             foreach (Behaviour b in go.components.OfType<Behaviour>().ToList())
             {
                 if (b.destroyed) continue;
-                if (active && !b.awoken) { b.awoken = true; Send(b, "Awake"); }
-                if (active && !b.onEnabled) { b.onEnabled = true; Send(b, "OnEnable"); }
-                else if (!active && b.onEnabled) { b.onEnabled = false; Send(b, "OnDisable"); }
+                if (active && !b.awoken)
+                {
+                    b.awoken = true;
+                    Send(b, "Awake");
+                }
+                if (active && !b.onEnabled)
+                {
+                    b.onEnabled = true;
+                    Send(b, "OnEnable");
+                }
+                else if (!active && b.onEnabled)
+                {
+                    b.onEnabled = false;
+                    Send(b, "OnDisable");
+                }
             }
             foreach (Transform child in go.transform) UpdateActivation(child.gameObject);
         }
@@ -337,7 +360,11 @@ namespace UnityEngine
             while (true)
             {
                 Object[] pending;
-                lock (destroyQueue) { pending = destroyQueue.ToArray(); destroyQueue.Clear(); }
+                lock (destroyQueue)
+                {
+                    pending = destroyQueue.ToArray();
+                    destroyQueue.Clear();
+                }
                 if (pending.Length == 0) return;
                 foreach (Object obj in pending)
                 {
@@ -352,7 +379,13 @@ namespace UnityEngine
         static void DestroyTree(GameObject go, bool detach)
         {
             foreach (Behaviour b in go.components.OfType<Behaviour>())
-                if (b.onEnabled) { b.onEnabled = false; Send(b, "OnDisable"); }
+            {
+                if (b.onEnabled)
+                {
+                    b.onEnabled = false;
+                    Send(b, "OnDisable");
+                }
+            }
             foreach (Transform child in go.transform.children.ToList()) DestroyTree(child.gameObject, false);
             foreach (Component c in go.components) DestroyComponent(c);
             go.destroyed = true;
@@ -365,7 +398,11 @@ namespace UnityEngine
             var b = c as Behaviour;
             if (b != null)
             {
-                if (b.onEnabled) { b.onEnabled = false; Send(b, "OnDisable"); }
+                if (b.onEnabled)
+                {
+                    b.onEnabled = false;
+                    Send(b, "OnDisable");
+                }
                 if (b.awoken) Send(b, "OnDestroy");
                 coroutines.RemoveAll(co => co.owner == b);
             }
@@ -390,8 +427,17 @@ namespace UnityEngine
                 IEnumerator top = co.stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); co.done = true; return; }
-                if (!more) { co.stack.Pop(); continue; }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    co.done = true;
+                    return;
+                }
+                if (!more)
+                {
+                    co.stack.Pop();
+                    continue;
+                }
                 object current = top.Current;
                 if (current is CustomYieldInstruction)
                 {
@@ -400,9 +446,23 @@ namespace UnityEngine
                     co.waitingFor = () => !wait.keepWaiting;
                     return;
                 }
-                if (current is IEnumerator) { co.stack.Push((IEnumerator)current); continue; }
-                if (current is Coroutine) { var other = (Coroutine)current; co.waitingFor = () => other.done; return; }
-                if (current is WaitForSeconds) { double until = Time + ((WaitForSeconds)current).seconds; co.waitingFor = () => Time >= until; return; }
+                if (current is IEnumerator)
+                {
+                    co.stack.Push((IEnumerator)current);
+                    continue;
+                }
+                if (current is Coroutine)
+                {
+                    var other = (Coroutine)current;
+                    co.waitingFor = () => other.done;
+                    return;
+                }
+                if (current is WaitForSeconds)
+                {
+                    double until = Time + ((WaitForSeconds)current).seconds;
+                    co.waitingFor = () => Time >= until;
+                    return;
+                }
                 return; // null or anything else: the next frame
             }
             co.done = true;
@@ -472,7 +532,11 @@ namespace UnityEngine
         static object Remap(object value, Dictionary<Object, Object> map)
         {
             var obj = value as Object;
-            if (!ReferenceEquals(obj, null)) { Object mapped; return map.TryGetValue(obj, out mapped) ? mapped : obj; }
+            if (!ReferenceEquals(obj, null))
+            {
+                Object mapped;
+                return map.TryGetValue(obj, out mapped) ? mapped : obj;
+            }
             var array = value as Array;
             if (array != null)
             {

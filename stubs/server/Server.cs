@@ -20,7 +20,11 @@ using Newtonsoft.Json.Linq;
 // Same numbers as the app's ServerResponse.ErrorCodes.
 public enum ErrorCodes { Success = 0, NotActive = 1, EmailSent = 2, MissingField = 3, EmailAlreadyUsed = 4, WrongLogin = 5, UnknownEmail = 6 }
 
-public class Account { public int Id; public string Email, FirstName, LastName, Salt, Hash; }
+public class Account
+{
+    public int Id;
+    public string Email, FirstName, LastName, Salt, Hash;
+}
 
 public class Response
 {
@@ -28,8 +32,10 @@ public class Response
     public string Type = "application/json; charset=UTF-8";
     public byte[] Body;
     public List<string> Cookies = new List<string>();
-    public static Response Json(object o, int status = 200) =>
-        new Response { Status = status, Body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(o)) };
+    public static Response Json(object o, int status = 200)
+    {
+        return new Response { Status = status, Body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(o)) };
+    }
 }
 
 public static class Server
@@ -39,8 +45,8 @@ public static class Server
     static readonly Dictionary<string, int> tokens = new Dictionary<string, int>();
     static readonly object sync = new object();
 
-    static string AccountsFile => Path.Combine(dataDir, "accounts.json");
-    static string ManualsDir => Path.Combine(dataDir, "manuals");
+    static string AccountsFile { get { return Path.Combine(dataDir, "accounts.json"); } }
+    static string ManualsDir { get { return Path.Combine(dataDir, "manuals"); } }
 
     public static int Main(string[] args)
     {
@@ -95,7 +101,11 @@ public static class Server
 
                     Response r;
                     try { r = Handle(request[1], headers, Encoding.UTF8.GetString(body)); }
-                    catch (Exception e) { Console.WriteLine("error: " + e); r = Response.Json(new JObject(), 500); }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("error: " + e);
+                        r = Response.Json(new JObject(), 500);
+                    }
                     Console.WriteLine(request[0] + " " + request[1] + " -> " + r.Status);
 
                     var head = new StringBuilder();
@@ -129,8 +139,10 @@ public static class Server
         return sb.ToString();
     }
 
-    static string StatusText(int code) =>
-        code == 200 ? "OK" : code == 401 ? "Unauthorized" : code == 404 ? "Not Found" : "Internal Server Error";
+    static string StatusText(int code)
+    {
+        return code == 200 ? "OK" : code == 401 ? "Unauthorized" : code == 404 ? "Not Found" : "Internal Server Error";
+    }
 
     static Response Handle(string target, Dictionary<string, string> headers, string body)
     {
@@ -175,14 +187,20 @@ public static class Server
         return d;
     }
 
-    static string Field(Dictionary<string, string> form, string name) =>
-        form.TryGetValue(name, out string v) ? v.Trim() : "";
+    static string Field(Dictionary<string, string> form, string name)
+    {
+        return form.TryGetValue(name, out string v) ? v.Trim() : "";
+    }
 
-    static Account FindAccount(string email) =>
-        email.Length == 0 ? null : accounts.FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
+    static Account FindAccount(string email)
+    {
+        return email.Length == 0 ? null : accounts.FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
+    }
 
-    static bool Authorized(Dictionary<string, string> cookies) =>
-        cookies.TryGetValue("token", out string t) && tokens.ContainsKey(t);
+    static bool Authorized(Dictionary<string, string> cookies)
+    {
+        return cookies.TryGetValue("token", out string t) && tokens.ContainsKey(t);
+    }
 
     static string RandomHex(int bytes)
     {
@@ -191,7 +209,10 @@ public static class Server
         return Hex(b);
     }
 
-    static string Hex(byte[] b) => string.Concat(b.Select(x => x.ToString("x2")));
+    static string Hex(byte[] b)
+    {
+        return string.Concat(b.Select(x => x.ToString("x2")));
+    }
 
     static string HashPassword(string salt, string password)
     {
@@ -230,7 +251,7 @@ public static class Server
         var list = new List<JObject>();
         if (!Directory.Exists(ManualsDir)) return list;
         var ids = Directory.GetDirectories(ManualsDir).Select(Path.GetFileName)
-            .Where(n => int.TryParse(n, out _)).Select(int.Parse).OrderBy(i => i);
+            .Where(n => int.TryParse(n, out int number)).Select(int.Parse).OrderBy(i => i);
         foreach (int id in ids)
         {
             string file = Path.Combine(ManualsDir, id.ToString(), "manual.json");
