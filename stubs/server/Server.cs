@@ -2,9 +2,8 @@
 // pinet-connexion.php, pinet-account-reset.php, pinet-manuals.php, pinet-manual.php).
 // Plain HTTP/1.1 with keep-alive over TcpListener on 127.0.0.1, as src/pinet.cs talks it.
 // Usage: PritaDexServer.exe <port> <dataFolder>
-// Data folder: accounts.json (accounts, salted SHA-256 passwords), downloads.json (download counts),
-// manuals/<id>/manual.json (Title, SchoolYear, Discipline, AccessExpirationDate, Downloadable)
-// beside the manual's pages.
+// Data folder: accounts.json (accounts, salted SHA-256 passwords), manuals/<id>/manual.json (Title,
+// SchoolYear, Discipline, AccessExpirationDate, Downloadable) beside the manual's pages.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,7 +20,11 @@ using Newtonsoft.Json.Linq;
 // Same numbers as the app's ServerResponse.ErrorCodes.
 public enum ErrorCodes { Success = 0, NotActive = 1, EmailSent = 2, MissingField = 3, EmailAlreadyUsed = 4, WrongLogin = 5, UnknownEmail = 6 }
 
-public class Account { public int Id; public string Email, FirstName, LastName, Salt, Hash; }
+public class Account
+{
+    public int Id;
+    public string Email, FirstName, LastName, Salt, Hash;
+}
 
 public class Response
 {
@@ -29,21 +32,21 @@ public class Response
     public string Type = "application/json; charset=UTF-8";
     public byte[] Body;
     public List<string> Cookies = new List<string>();
-    public static Response Json(object o, int status = 200) =>
-        new Response { Status = status, Body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(o)) };
+    public static Response Json(object o, int status = 200)
+    {
+        return new Response { Status = status, Body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(o)) };
+    }
 }
 
 public static class Server
 {
     static string dataDir;
     static List<Account> accounts = new List<Account>();
-    static Dictionary<int, int> downloads = new Dictionary<int, int>();
     static readonly Dictionary<string, int> tokens = new Dictionary<string, int>();
     static readonly object sync = new object();
 
-    static string AccountsFile => Path.Combine(dataDir, "accounts.json");
-    static string DownloadsFile => Path.Combine(dataDir, "downloads.json");
-    static string ManualsDir => Path.Combine(dataDir, "manuals");
+    static string AccountsFile { get { return Path.Combine(dataDir, "accounts.json"); } }
+    static string ManualsDir { get { return Path.Combine(dataDir, "manuals"); } }
 
     public static int Main(string[] args)
     {
@@ -55,7 +58,6 @@ public static class Server
         dataDir = Path.GetFullPath(args[1]);
         Directory.CreateDirectory(dataDir);
         if (File.Exists(AccountsFile)) accounts = JsonConvert.DeserializeObject<List<Account>>(File.ReadAllText(AccountsFile)) ?? accounts;
-        if (File.Exists(DownloadsFile)) downloads = JsonConvert.DeserializeObject<Dictionary<int, int>>(File.ReadAllText(DownloadsFile)) ?? downloads;
 
         var listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
@@ -99,7 +101,11 @@ public static class Server
 
                     Response r;
                     try { r = Handle(request[1], headers, Encoding.UTF8.GetString(body)); }
-                    catch (Exception e) { Console.WriteLine("error: " + e); r = Response.Json(new JObject(), 500); }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("error: " + e);
+                        r = Response.Json(new JObject(), 500);
+                    }
                     Console.WriteLine(request[0] + " " + request[1] + " -> " + r.Status);
 
                     var head = new StringBuilder();
@@ -113,10 +119,6 @@ public static class Server
                     net.Write(h, 0, h.Length);
                     net.Write(r.Body, 0, r.Body.Length);
                     net.Flush();
-
-                    headers.TryGetValue("Connection", out string conn);
-                    if (request[2] == "HTTP/1.0" && !"keep-alive".Equals(conn, StringComparison.OrdinalIgnoreCase)) return;
-                    if ("close".Equals(conn, StringComparison.OrdinalIgnoreCase)) return;
                 }
             }
         }
@@ -137,8 +139,10 @@ public static class Server
         return sb.ToString();
     }
 
-    static string StatusText(int code) =>
-        code == 200 ? "OK" : code == 401 ? "Unauthorized" : code == 404 ? "Not Found" : "Internal Server Error";
+    static string StatusText(int code)
+    {
+        return code == 200 ? "OK" : code == 401 ? "Unauthorized" : code == 404 ? "Not Found" : "Internal Server Error";
+    }
 
     static Response Handle(string target, Dictionary<string, string> headers, string body)
     {
@@ -183,14 +187,20 @@ public static class Server
         return d;
     }
 
-    static string Field(Dictionary<string, string> form, string name) =>
-        form.TryGetValue(name, out string v) ? v.Trim() : "";
+    static string Field(Dictionary<string, string> form, string name)
+    {
+        return form.TryGetValue(name, out string v) ? v.Trim() : "";
+    }
 
-    static Account FindAccount(string email) =>
-        email.Length == 0 ? null : accounts.FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
+    static Account FindAccount(string email)
+    {
+        return email.Length == 0 ? null : accounts.FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
+    }
 
-    static bool Authorized(Dictionary<string, string> cookies) =>
-        cookies.TryGetValue("token", out string t) && tokens.ContainsKey(t);
+    static bool Authorized(Dictionary<string, string> cookies)
+    {
+        return cookies.TryGetValue("token", out string t) && tokens.ContainsKey(t);
+    }
 
     static string RandomHex(int bytes)
     {
@@ -199,7 +209,10 @@ public static class Server
         return Hex(b);
     }
 
-    static string Hex(byte[] b) => string.Concat(b.Select(x => x.ToString("x2")));
+    static string Hex(byte[] b)
+    {
+        return string.Concat(b.Select(x => x.ToString("x2")));
+    }
 
     static string HashPassword(string salt, string password)
     {
@@ -229,7 +242,6 @@ public static class Server
         tokens[token] = a.Id;
         var r = Response.Json(new { Code = (int)ErrorCodes.Success, ReturnObject = new { a.Id, a.FirstName, a.LastName } });
         r.Cookies.Add("token=" + token + "; path=/");
-        r.Cookies.Add("PHPSESSID=" + RandomHex(16) + "; path=/");
         return r;
     }
 
@@ -239,7 +251,7 @@ public static class Server
         var list = new List<JObject>();
         if (!Directory.Exists(ManualsDir)) return list;
         var ids = Directory.GetDirectories(ManualsDir).Select(Path.GetFileName)
-            .Where(n => int.TryParse(n, out _)).Select(int.Parse).OrderBy(i => i);
+            .Where(n => int.TryParse(n, out int number)).Select(int.Parse).OrderBy(i => i);
         foreach (int id in ids)
         {
             string file = Path.Combine(ManualsDir, id.ToString(), "manual.json");
@@ -252,13 +264,12 @@ public static class Server
                 ["Discipline"] = (string)m["Discipline"] ?? "",
                 ["AccessExpirationDate"] = (string)m["AccessExpirationDate"] ?? "",
                 ["Downloadable"] = (bool?)m["Downloadable"] ?? true,
-                ["DownloadCount"] = downloads.TryGetValue(id, out int n) ? n : 0,
             });
         }
         return list;
     }
 
-    // The manual's folder as a zip (relative paths, without manual.json); counts the download.
+    // The manual's folder as a zip (relative paths, without manual.json).
     static Response ZipManual(string noManu)
     {
         string dir = Path.Combine(ManualsDir, noManu);
@@ -275,8 +286,6 @@ public static class Server
             foreach (string d in Directory.GetDirectories(dir, "*", SearchOption.AllDirectories))
                 if (!Directory.EnumerateFileSystemEntries(d).Any()) zip.CreateEntry(d.Substring(dir.Length + 1).Replace('\\', '/') + "/");
         }
-        downloads[id] = (downloads.TryGetValue(id, out int n) ? n : 0) + 1;
-        File.WriteAllText(DownloadsFile, JsonConvert.SerializeObject(downloads));
         return new Response { Type = "application/zip", Body = mem.ToArray() };
     }
 }
