@@ -87,7 +87,7 @@ namespace ZenFulcrum.EmbeddedBrowser
             functions[name] = callback;
         }
 
-        // host side: used by the start and tests, not by src
+        // host side: used by the tests, not by src
         public List<string> Scripts = new List<string>();
         public Func<string, string> AnswerScript = script => "";
 
