@@ -52,35 +52,41 @@ public class ExerciseTests : SceneTest
     static string lookIn;
 
     /// <summary>
-    /// Answers the next file dialog as a pupil would: opens the folder (if given), types the names,
-    /// clicks Open, and notes the folder it opened at. Forms still open after 5 s (an error box)
-    /// are closed, so a failure cannot hang the run.
+    /// Answers the next file dialog as a pupil would: notes the folder it opened at, opens the folder
+    /// (if given), types the names once the dialog shows that folder, and clicks Open. Forms still
+    /// open 5 s after the dialog showed (an error box) are closed, so a failure cannot hang the run.
     /// </summary>
     static void AnswerDialog(string folder, params string[] names)
     {
-        var guard = new WF.Timer { Interval = 5000 };
-        guard.Tick += (s, e) => { guard.Stop(); foreach (WF.Form f in WF.Application.OpenForms.Cast<WF.Form>().Reverse().ToList()) f.Close(); };
         var timer = new WF.Timer { Interval = 50 };
+        var guard = new WF.Timer { Interval = 5000 };
+        guard.Tick += (s, e) => { guard.Stop(); timer.Stop(); foreach (WF.Form f in WF.Application.OpenForms.Cast<WF.Form>().Reverse().ToList()) f.Close(); };
+        lookIn = null;
         timer.Tick += (s, e) =>
         {
             WF.Form form = WF.Application.OpenForms.Cast<WF.Form>().FirstOrDefault(f => f.Visible);
             if (form == null) return;
-            timer.Stop();
+            if (!guard.Enabled) guard.Start();
             var controls = form.Controls.Cast<WF.Control>().ToList();
-            lookIn = controls.First(c => c.GetType().Name == "DirComboBox").Text;
+            string shown = controls.First(c => c.GetType().Name == "DirComboBox").Text;
             WF.Control fileName = controls.Last(c => c.GetType() == typeof(WF.ComboBox));
             WF.Button open = controls.OfType<WF.Button>().First(b => b.Text == "Open");
-            if (folder != null)
+            if (lookIn == null)
             {
-                fileName.Text = folder;
-                open.PerformClick();
+                lookIn = shown;
+                if (folder != null)
+                {
+                    fileName.Text = folder;
+                    open.PerformClick();
+                }
             }
+            if (folder != null && shown != Path.GetFileName(folder)) return;
+            timer.Stop();
             fileName.Text = string.Join(" ", names.Select(n => "\"" + n + "\""));
             open.PerformClick();
             guard.Stop();
         };
         timer.Start();
-        guard.Start();
     }
 
     [Fact]
