@@ -2,7 +2,6 @@
 // delete, open, print and reimport, for a user set on GameManager.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -369,11 +368,8 @@ public class ExerciseTests : SceneTest
     [Fact]
     public void PdfOpensInItsProgramThenMovesToTheWorkbook()
     {
-        // Mono 6.8's shell execute keeps its first failure even when it finds xdg-open, so no
-        // document reaches a program here: the "pdf" is a script that records that it was started.
-        string opened = Path.Combine(Root, "opened.txt");
-        Add("devoir.pdf", "#!/bin/sh\necho \"$0\" > '" + opened + "'\n");
-        Process.Start("chmod", "+x \"" + user + "devoir.pdf\"").WaitForExit();
+        Add("devoir.pdf");
+        string opened = WriteRecordingDocument(user + "devoir.pdf");
         Load(ContentHandler.EXERCISES_SCROLL_VIEW);
         Buttons()[0].button.onClick.Invoke();
         Engine.RunFrames(95);

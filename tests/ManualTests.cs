@@ -132,10 +132,7 @@ public class ManualTests : SceneTest, IClassFixture<ServerFixture>
         Assert.Contains(browser.Scripts, s => s.Contains("#cahier_bouton_fermer"));
         Assert.Contains(browser.Scripts, s => s.Contains("id='" + WebviewManager.JS_BUTTON_MOVE_NAME + "'"));
 
-        // Mono's shell execute opens no document here: the "pdf" is a script that records its start.
-        string opened = Path.Combine(Root, "opened.txt");
-        File.WriteAllText(UserPath + "7/doc.pdf", "#!/bin/sh\necho \"$0\" > '" + opened + "'\n");
-        System.Diagnostics.Process.Start("chmod", "+x \"" + UserPath + "7/doc.pdf\"").WaitForExit();
+        string opened = WriteRecordingDocument(UserPath + "7/doc.pdf");
         int scripts = browser.Scripts.Count;
         browser.CallFunction("CallGetClickedItem", "doc.pdf");
         Assert.Equal(scripts, browser.Scripts.Count);

@@ -61,6 +61,19 @@ public abstract class SceneTest : IDisposable
     }
 
     protected static bool RunUntil(Func<bool> condition, double seconds = 20) { return Engine.RunUntil(condition, seconds); }
+
+    /// <summary>
+    /// Mono 6.8's shell execute keeps its first failure even when it finds xdg-open, so no document
+    /// reaches a program here: the "document" written at path is a script that, when started, writes
+    /// its own path into the file returned.
+    /// </summary>
+    protected string WriteRecordingDocument(string path)
+    {
+        string opened = Path.Combine(Root, "opened.txt");
+        File.WriteAllText(path, "#!/bin/sh\necho \"$0\" > '" + opened + "'\n");
+        System.Diagnostics.Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
+        return opened;
+    }
 }
 
 /// <summary>The server replacement, run in this process on a free port with its own data folder.</summary>
