@@ -158,16 +158,16 @@ public class WebviewJSRegistering : MonoBehaviour
 	private void WriteHTMLFile (JSONNode args)
 	{	
 
-		// The first argument is the print element's outerHTML; its backslashes are removed.
+		// The first argument is the print element's outerHTML, kept whole.
 		string printHtmlContent = (string)args[0];
 
-		printHtmlContent = printHtmlContent.Replace ("\\", string.Empty);
 		printHtmlContent = "<html><head><link rel='stylesheet' type='text/css' href='communs/classe_cahier.css' /><link rel='stylesheet' type='text/css' href='communs/classe_exercice.css' /><link rel='stylesheet' type='text/css' href='reglages_locaux.css'><title>" + exerciseTitle + "</title></head><body>" + printHtmlContent + "</body></html>";
 		string path = IOOperations.GetCurrentPathToThisFolder (browser.Url) + "/print.html";
 		try {
 			File.WriteAllText (path, printHtmlContent);
 		} catch (Exception e) {
 			Debug.Log (e.Message);
+			return;
 		}
 
 
@@ -233,6 +233,12 @@ public class WebviewJSRegistering : MonoBehaviour
 		browser.EvalJS ("$('.pagefin').css('display')").Then (displayStatusNode => {
 			// SetTotalPages receives the CSS display value of .pagefin as a string.
 			SetTotalPages(displayStatusNode.Value.ToString());
+			// Next moves on only once the page has answered whether this is its last page.
+			if (!IsLastPage ()) {
+				currentPage += 1;
+				ShowComment ();
+				HideOupsButton ();
+			}
 		});
 	}
 
@@ -240,11 +246,6 @@ public class WebviewJSRegistering : MonoBehaviour
 	{
 		commentBox.SaveCommentOfCurrentPage ();
 		CheckIfLastPage ();
-		if (!IsLastPage ()) {
-			currentPage += 1;
-			ShowComment ();
-			HideOupsButton ();
-		}
 	}
 
 	void ClickedBack ()

@@ -175,9 +175,8 @@ public class WebviewManager : MonoBehaviour
 		string exerciseTitle = IOOperations.GetHtmlTitle (htmlTitlePath, null);
 		Debug.Log ("exTitle = " + exerciseTitle);
 
-		// Keeps the script result whole but for its backslashes.
+		// Keeps the script result whole.
 		string printHtmlContent = rawHtml;
-		printHtmlContent = printHtmlContent.Replace ("\\", string.Empty);
 		// The stylesheet links are relative, so print.html has to sit in the exercise's own folder
 		// for them to resolve.
 		printHtmlContent = "<html><head><link rel='stylesheet' type='text/css' href='communs/classe_cahier.css' /><link rel='stylesheet' type='text/css' href='communs/classe_exercice.css' /><link rel='stylesheet' type='text/css' href='reglages_locaux.css'><title>" + exerciseTitle + "</title></head><body>" + printHtmlContent + "</body></html>";
@@ -186,10 +185,10 @@ public class WebviewManager : MonoBehaviour
 			File.WriteAllText (path, printHtmlContent);
 		} catch (Exception e) {
 			Debug.Log (e.Message);
+			return;
 		}
 
 
-		// A failed write is only logged. The path is opened either way.
 		Application.OpenURL (path);
 
 	}
@@ -216,12 +215,6 @@ public class WebviewManager : MonoBehaviour
 	{
 		commentBox.SaveCommentOfCurrentPage ();
 		CheckIfLastPage ();
-		// Next stops advancing once currentPage equals totalPages.
-		if (!IsLastPage ()) {
-			currentPage += 1;
-			ShowComment ();
-			HideOupsButton ();
-		}
 	}
 	public void ClickedBack ()
 	{
@@ -253,6 +246,13 @@ public class WebviewManager : MonoBehaviour
 			// "block" means the end marker is visible, so the current page is recorded as the
 			// last.
 			totalPages = currentPage;
+		}
+		// Next moves on only once the page has answered whether this is its last page, and stops
+		// once currentPage equals totalPages.
+		if (!IsLastPage ()) {
+			currentPage += 1;
+			ShowComment ();
+			HideOupsButton ();
 		}
 	}
 

@@ -19,11 +19,12 @@ public class pinet
         try
         {
             Uri u = new Uri(url);
-            // Appends the seconds since the Unix epoch as a "timecache" query value, so each
-            // instance posts to a different URL and caches do not reuse a response. If the URL
+            // Appends the seconds since the Unix epoch as a "timecache" query value (after "&" when
+            // the URL already has a query), so each instance posts to a different URL and caches
+            // do not reuse a response. If the URL
             // fails to parse, the error is logged and _url stays null; GetCnx then rejects the
             // null URL with "BAD URL", so the post fails without throwing.
-            _url = new Uri(u.AbsoluteUri + "?timecache=" + (int)((DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds));
+            _url = new Uri(u.AbsoluteUri + (u.Query.Length > 0 ? "&" : "?") + "timecache=" + (int)((DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds));
         }
         catch (Exception e)
         {
@@ -221,10 +222,11 @@ public class pinet
         {
             bool ret = true;
 
-            // When a pooled socket still reports connected, it is reused as is. _reconnectAuto is
+            // When a pooled socket still reports connected and the server has not closed it (it
+            // polls readable with nothing to read), it is reused as is. _reconnectAuto is
             // armed so that the first read or write that throws closes the socket, reconnects, and
             // retries once, because the server may already have dropped an idle keep-alive socket.
-            if ((_cli != null) && _cli.Connected)
+            if ((_cli != null) && _cli.Connected && !(_cli.Client.Poll(0, System.Net.Sockets.SelectMode.SelectRead) && _cli.Client.Available == 0))
             {
                 _reconnectAuto = true;
             }
@@ -423,14 +425,13 @@ public class pinet
                 }
                 catch (Exception)
                 {
-                    // With no retry armed, the exception is swallowed and s stays empty. The
-                    // caller then reads an empty line, which ends the header loop or fails the
-                    // status parse.
+                    // With no retry armed, the failed read returns null, which fails the post.
                     if (_reconnectAuto)
                     {
                         reconnect = true;
                         _reconnectAuto = false;
                     }
+                    else s = null;
                 }
             }
             while (reconnect);
@@ -467,8 +468,8 @@ public class pinet
                     }
                     else
                     {
-                        // A return of -1 marks a failed read. The body loops treat it as an error,
-                        // while 0 makes them try again.
+                        // A return of -1 marks a failed read. The body loops treat it, and 0 (the
+                        // end of the stream), as an error.
                         ret = -1;
                     }
                 }
@@ -726,7 +727,7 @@ public class pinet
         {
             string line = cnx.ReadASCIILine();
 
-            string[] reshead = line.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries); // version status statusText
+            string[] reshead = (line ?? string.Empty).Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries); // version status statusText
             if (reshead.Length >= 2)
             {
                 // If the status field is not a number, status stays 0 while parsing continues.
@@ -738,6 +739,7 @@ public class pinet
                 {
                     line = cnx.ReadASCIILine();
 
+                    if (line == null) { ret = false; break; } // read failed
                     if (line.Length <= 0) break; // fin head
 
                     // Splitting on the first ':' only keeps header values that contain colons
@@ -843,7 +845,7 @@ public class pinet
                                                         dataStream.Write(buf, 0, readdata);
                                                         remaining -= readdata;
                                                     }
-                                                    else if (readdata < 0)
+                                                    else
                                                     {
                                                         Debug.LogError("BAD Read for data");
                                                         ret = false;
@@ -900,7 +902,7 @@ public class pinet
                                                 // gives (1536*100)/2048 = 75. It is not set once the
                                                 // last read completes.
                                                 if(task != null)
-                                                    task.Progress = ((dataSize - remaining) * 100) / dataSize;
+                                                    task.Progress = ((dataSize - remaining) * 100L) / dataSize;
 
                                                 int length = 512;
                                                 if (length > remaining)
@@ -911,7 +913,7 @@ public class pinet
                                                     dataStream.Write(buf, 0, readdata);
                                                     remaining -= readdata;
                                                 }
-                                                else if (readdata < 0)
+                                                else
                                                 {
                                                     Debug.LogError("BAD Read for data");
                                                     ret = false;

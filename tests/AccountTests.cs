@@ -1,4 +1,4 @@
-// J4-J8: create an account, log in, reset the password, log out, server unreachable.
+// J4-J8: create an account, log in, reset the password, log out, server unreachable; the posts under them.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -172,5 +172,82 @@ public class AccountOfflineTests : AccountTestBase
         Assert.Equal(Msg(Names.ERROR_CONNECTING_TO_SERVER), PopupText);
         Assert.Equal(3, Attempts() - before);
         Assert.False(RunUntil(() => login.requestError.text == Msg(Names.LOGIN_FAIL), 1));
+    }
+}
+
+/// <summary>The posts under J4-J8, against a socket server that gives each connection one answer.</summary>
+public class PostTests
+{
+    readonly List<string> requestLines = new List<string>();
+    readonly System.Threading.AutoResetEvent answered = new System.Threading.AutoResetEvent(false);
+
+    /// <summary>Serves one connection an answer: reads the request, writes the answer, then closes it, or
+    /// for an answer ending in "..." keeps it open without a word more. Returns the server's URL.</summary>
+    string Serve(params string[] answers)
+    {
+        var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        new System.Threading.Thread(() =>
+        {
+            foreach (string answer in answers)
+            {
+                var client = listener.AcceptTcpClient();
+                var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+                requestLines.Add(reader.ReadLine());
+                int length = 0;
+                for (string line; (line = reader.ReadLine()) != ""; )
+                    if (line.StartsWith("Content-Length: ")) length = int.Parse(line.Substring(16));
+                reader.Read(new char[length], 0, length);
+                byte[] bytes = Encoding.ASCII.GetBytes(answer.Replace("...", ""));
+                client.GetStream().Write(bytes, 0, bytes.Length);
+                if (!answer.EndsWith("...")) client.Close();
+                answered.Set();
+            }
+        }) { IsBackground = true }.Start();
+        return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+    }
+
+    /// <summary>Posts on a thread; false when it fails, null when it did not end in 15 s.</summary>
+    static bool? Post(string url, out string body)
+    {
+        bool? result = null;
+        string text = null;
+        var thread = new System.Threading.Thread(() =>
+        {
+            bool ok = new pinet(url).HTTPPost(new Dictionary<string, string> { { "login", "zoé" } }, out int status, out Stream data, out Encoding encoding, null, "");
+            text = data == null ? null : new StreamReader(data).ReadToEnd();
+            result = ok;
+        }) { IsBackground = true };
+        thread.Start();
+        thread.Join(15000);
+        body = text;
+        return result;
+    }
+
+    // The server closed the pooled socket after its answer: the next post opens a new one. A query in the
+    // URL is kept, with the cache-busting value after it.
+    [Fact]
+    public void PostAfterTheServerClosedItsSocketConnectsAgainAndKeepsTheQuery()
+    {
+        const string ok = "HTTP/1.1 200 OK\r\nContent-Length: 2\r\n\r\nok";
+        string url = Serve(ok, ok) + "page.php?a=1";
+        Assert.True(Post(url, out string body));
+        Assert.Equal("ok", body);
+        answered.WaitOne(5000);
+        System.Threading.Thread.Sleep(200);
+        Assert.True(Post(url, out body));
+        Assert.Equal("ok", body);
+        Assert.StartsWith("POST /page.php?a=1&timecache=", requestLines[0]);
+    }
+
+    // An answer cut short in its body, in a chunk or in its head fails the post, and does not hang it.
+    [Fact]
+    public void AnswerCutShortFailsThePost()
+    {
+        string url = Serve("HTTP/1.1 200 OK\r\nContent-Length: 10\r\n\r\nabc",
+                           "HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\na\r\nabc",
+                           "HTTP/1.1 200 OK\r\nContent-Le...");
+        for (int i = 0; i < 3; i++)
+            Assert.False(Post(url, out string body));
     }
 }

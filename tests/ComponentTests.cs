@@ -57,6 +57,16 @@ public class ComponentTests : SceneTest
         BrowserMobile browser = MobileBrowser();
         browser.HideElement("oups");
         Assert.Equal("$('#oups').hide()", InAppBrowser.ExecutedScripts.Last());
+        WebviewManager page = pageOfWebview.GetComponent<WebviewManager>();
+        InAppBrowser.ExecutedScripts.Clear();
+        browser.AttachCallbackToButton(page.ClickedNext, "cright");
+        browser.AttachCallbackToButton(page.ClickedBack, new[] { "cleft" });
+        browser.AttachCallbackToButtonInIndex(page.GetClickedItem, "be", "$(this).attr('href')");
+        browser.ExecuteJS(page.SetTotalPages, "$('.pagefin').css('display')");
+        Assert.Equal(new[] { "$('#cright').click(function () { window.__cfCsSendToUnity__(3, 'ClickedNext') })",
+            "$('#cleft').click(function () { window.__cfCsSendToUnity__(3, 'ClickedBack') })",
+            "$('#be').click(function () { window.__cfCsSendToUnity__(3, 'GetClickedItem" + SEP + "' + $(this).attr('href')); });",
+            "window.__cfCsSendToUnity__(3, 'SetTotalPages" + SEP + "' + $('.pagefin').css('display'));" }, InAppBrowser.ExecutedScripts);
 
         bridge.onJSCallback.Invoke("_cfdata0__cflog0_hello");
         Assert.Contains(UnityEngine.Debug.Lines, l => l.Contains("### JS CONSOLE: hello"));

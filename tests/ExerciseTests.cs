@@ -357,11 +357,11 @@ public class ExerciseTests : SceneTest
     public void PrintWritesPrintHtmlBesideTheExercise()
     {
         Browser browser = OpenWebExercise();
-        browser.CallFunction("CallWriteHTMLFile", "<div id=\"print\">1 + 1 = 2</div>");
+        browser.CallFunction("CallWriteHTMLFile", "<div id=\"print\">1 + 1 = 2\n\\ 2</div>");
         string print = user + "page/print.html";
         string html = File.ReadAllText(print);
         Assert.Contains("<title>Moulin</title>", html);
-        Assert.Contains("<body><div id=\"print\">1 + 1 = 2</div></body>", html);
+        Assert.Contains("<body><div id=\"print\">1 + 1 = 2\n\\ 2</div></body>", html);
         Assert.Equal(print, Application.OpenedURLs.Last());
     }
 

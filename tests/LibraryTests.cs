@@ -75,6 +75,8 @@ public class LibraryTests : IDisposable
         byte[] written = common.parseJSON(dict);
         Assert.Equal("{\r\n   \"name\" : \"Zoe\",\r\n   \"age\" : 9\r\n}\r\n", Encoding.ASCII.GetString(written));
         Assert.Equal(new object[] { "Zoe", 9L }, common.parseJSON(written).Values.Cast<object>());
+        var note = new Dictionary<string, object> { { "note", "Zoé a dit \"oui\" \\ \r\n" } };
+        Assert.Equal(note["note"], common.parseJSON(common.parseJSON(note))["note"]);
     }
 
     [Fact]

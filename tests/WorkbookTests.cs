@@ -147,6 +147,7 @@ public class WorkbookTests : SceneTest
         Assert.Equal("Observations: ", comment.text);
 
         browser.CallFunction("CallClickedNext");
+        Engine.RunFrame();
         Assert.Equal(1, webview.CurrentPage);
         comment.text = "Observations: très bien";
         webview.commentBox.OnEndTyping();
@@ -157,6 +158,7 @@ public class WorkbookTests : SceneTest
         browser.CallFunction("CallClickedBack");
         Assert.Equal("Observations: ", comment.text);
         browser.CallFunction("CallClickedNext");
+        Engine.RunFrame();
         Assert.Equal("Observations: très bien", comment.text);
 
         browser.CallFunction("CallAskedToQuitWebview");
@@ -166,9 +168,9 @@ public class WorkbookTests : SceneTest
         Assert.Equal(255, Alpha("Problème"));
     }
 
-    // J22: back stops at page 0; the page's answer to the .pagefin check comes on a later frame, and next
-    // still reaches the last of 3 pages, then stops there; one comment a page; restart goes back to page 0;
-    // leaving the default text does not mark the exercise corrected.
+    // J22: back stops at page 0; next waits for the page's answer to the .pagefin check, which comes on a
+    // later frame, reaches the last of 3 pages and stops there; one comment a page; restart goes back to
+    // page 0; leaving the default text does not mark the exercise corrected.
     [Fact]
     public void PagesStopAtEndsAndDefaultCommentIsNoCorrection()
     {
@@ -188,17 +190,17 @@ public class WorkbookTests : SceneTest
         webview.commentBox.commentInput.text = "Observations:  ";
         webview.commentBox.OnEndTyping();
         Assert.False(item.IsCorrected);
-        for (shown = 1; shown <= 2; shown++)
+        for (shown = 0; shown < 2; shown++)
         {
             browser.CallFunction("CallClickedNext");
             Engine.RunFrame();
-            Assert.Equal(shown, webview.CurrentPage);
+            Assert.Equal(shown + 1, webview.CurrentPage);
             Assert.Equal("Observations: ", comment.text);
-            comment.text = "Observations: page " + shown;
+            comment.text = "Observations: page " + (shown + 1);
             webview.commentBox.OnEndTyping();
         }
-        shown = 2;
         browser.CallFunction("CallClickedNext");
+        Assert.Equal(2, webview.CurrentPage);
         Engine.RunFrame();
         Assert.Equal(2, webview.CurrentPage);
         Assert.Equal("Observations: page 2", comment.text);
@@ -292,9 +294,9 @@ public class WorkbookTests : SceneTest
         int insert = browser.Scripts.FindIndex(s => s.Contains("id='cahier_bouton_move'") && s.Contains("insertBefore('#cahier_bouton_fermer')"));
         Assert.True(insert >= 0 && browser.Scripts.IndexOf("$('#cahier_bouton_move').click(function () { onClickOnMove()})") > insert);
 
-        browser.CallFunction("onClickOnPrint", "<div id=\"print\">12 + 30 = 42</div>");
+        browser.CallFunction("onClickOnPrint", "<div id=\"print\">12 + 30 = 42\n\\ 6</div>");
         string print = Path.Combine(Path.GetDirectoryName(page), "print.html");
-        Assert.Contains("<body><div id=\"print\">12 + 30 = 42</div></body>", File.ReadAllText(print));
+        Assert.Contains("<body><div id=\"print\">12 + 30 = 42\n\\ 6</div></body>", File.ReadAllText(print));
         Assert.Contains(print, Application.OpenedURLs);
     }
 
