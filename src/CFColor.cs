@@ -83,7 +83,7 @@ public static class CFColor
         {CFColors.Black, new Color32(231, 231, 231, 255)},
         
         {CFColors.WhiteFixed, new Color32(254,254,254, 254)},
-        {CFColors.OrangeHalfA, new Color32(254, 162, 0, 255)},
+        {CFColors.OrangeHalfA, new Color32(254, 162, 0, 127)},
         
         {CFColors.BlueDarker, new Color32(25, 98, 95, 255)},
 

@@ -160,6 +160,14 @@ public static class CFExtension
         {
             extList.AddRange(wordExtensions);
         }
+        if (extensions == null || extensions.GetIndexOf(LIBRE_OFFICE, false) != -1)
+        {
+            extList.AddRange(libreExtensions);
+        }
+        if (extensions == null || extensions.GetIndexOf(PDF, false) != -1)
+        {
+            extList.AddRange(pdfExtensions);
+        }
         if (extensions == null || extensions.GetIndexOf(GEOGEBRA, false) != -1)
         {
             extList.AddRange(geogebraExtensions);

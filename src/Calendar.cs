@@ -121,7 +121,6 @@ public class Calendar : MonoBehaviour
 
         iMonth = iMonth.AddMonths(1);
         headerLabel.text = months[iMonth.Month - 1] + " " + iMonth.Year;
-        yearCounter = 0;
 
         clearLabels();
         CreateCalendar(iMonth);
@@ -140,7 +139,6 @@ public class Calendar : MonoBehaviour
 
         iMonth = iMonth.AddMonths(-1);
         headerLabel.text = months[iMonth.Month - 1] + " " + iMonth.Year;
-        yearCounter = 0;
 
         clearLabels();
         CreateCalendar(iMonth);

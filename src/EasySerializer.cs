@@ -21,10 +21,11 @@ public class EasySerializer
     {
         SetEnvironmentVariables();
         BinaryFormatter bf = new BinaryFormatter();
-        Stream saveFile = File.Open(filePath, FileMode.Create);
-        bf.Binder = new VersionDeserializationBinder();
-        bf.Serialize(saveFile, serializableObject);
-        saveFile.Close();
+        using (Stream saveFile = File.Open(filePath, FileMode.Create))
+        {
+            bf.Binder = new VersionDeserializationBinder();
+            bf.Serialize(saveFile, serializableObject);
+        }
     }
 
     /// <summary>
@@ -50,8 +51,11 @@ public class EasySerializer
         }
         BinaryFormatter bf = new BinaryFormatter();
         bf.Binder = new VersionDeserializationBinder();
-        var ob = bf.Deserialize(saveFile);
-        saveFile.Close();
+        object ob;
+        using (saveFile)
+        {
+            ob = bf.Deserialize(saveFile);
+        }
 
         return ob;
     }

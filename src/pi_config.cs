@@ -91,12 +91,10 @@ public class pi_config
             try
             {
 
-                if (File.Exists(_configPath))
-                {
-                    string savedata = null;
-                    savedata = JsonUtility.ToJson(this, true);
-                    File.WriteAllText(_configPath, savedata);
-                }
+                Directory.CreateDirectory(_persistenteDataPath);
+                string savedata = null;
+                savedata = JsonUtility.ToJson(this, true);
+                File.WriteAllText(_configPath, savedata);
             }
             catch (Exception e)
             {

@@ -43,7 +43,7 @@ public class pi_user {
         get { using (TimedLock.Lock(_syncRoot)) { return _login; } }
         set
         {
-            string currentLastLogin = string.Empty;
+            string currentLastLogin = null;
 
             using (TimedLock.Lock(_syncRoot))
             {

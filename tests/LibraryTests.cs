@@ -167,15 +167,13 @@ public class LibraryTests : IDisposable
 
     // ---- J36 pi_config ----
     [Fact]
-    public void ConfigLoadsFromItsFileAndSavesOnlyWhenItExists()
+    public void ConfigLoadsFromItsFileAndCreatesItOnFirstRun()
     {
         string file = Path.Combine(Application.persistentDataPath, "appdata", "settings.json");
         var config = new pi_config("settings");
         Assert.False(config.LoadConfig());
-        config.SaveConfig();
-        Assert.False(File.Exists(file));
+        Assert.True(File.Exists(file));
 
-        Directory.CreateDirectory(Path.GetDirectoryName(file));
         File.WriteAllText(file, "{\"Web\":{\"MainUrl\":\"http://host/\"},\"Pref\":{\"Lang\":\"EN\"}}");
         config = new pi_config("settings");
         Assert.True(config.LoadConfig());
