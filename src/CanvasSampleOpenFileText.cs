@@ -41,6 +41,7 @@ public class CanvasSampleOpenFileText : MonoBehaviour, IPointerDownHandler
         yield return loader;
         // Shows the loaded file's text in the output field.
         output.text = loader.text;
+        loader.Dispose();
     }
 
 }

@@ -410,10 +410,12 @@ public class ContentHandler : MonoBehaviour
 			if (contentToLoad.Equals(screenContentkey))
 			{
 				UpdateSection(contentToLoad);
-				if (screenContents[contentToLoad].node == null)
+				if (screenContents[contentToLoad].node == null || screenContents[contentToLoad].node.transform.parent == mainContent.transform)
 				{
-					// The prefab is loaded from Resources only on the first visit. Later visits
-					// return the cached node, which ClearMainContent may have destroyed.
+					// The prefab is loaded from Resources on the first visit, and again when the
+					// cached node is still under the main content, which ClearMainContent has just
+					// scheduled for destruction at the end of the frame. Later visits return the
+					// cached node.
 					screenContents[contentToLoad].node = Instantiate(Resources.Load(PrefabPathBuilder(MAIN_CONTENT_PATH,
 					                                                                                   screenContents[contentToLoad].section,
 					                                                                                   contentToLoad)) as GameObject);
@@ -532,7 +534,7 @@ public class ContentHandler : MonoBehaviour
 			// Go back to previous webpage
 			webview.GoBack();
 		}
-		else
+		else if (previousScreens.Count > 0)
 		{
 			// Set CurrentScreen to the previous screen, using its name
 			// gets last screen previously visted

@@ -19,6 +19,7 @@ public class ExternalProcessLauncher : MonoBehaviour
 		// with it.
 		process.StartInfo.FileName = path;
 		process.Start();
+		process.Dispose();
 
 		// The popup appears after a fixed 5 seconds, whether or not the program has opened or
 		// closed.

@@ -45,6 +45,8 @@ public class SectionExercises : MonoBehaviour, IRefresher, IDeletable
 
     //Boolean to check if user is trying to import files or not
     private bool isImportingFiles = false;
+    // Archives started and not yet imported, nested ones included
+    private int unzipsRunning = 0;
 
     /// <summary>
     /// Tracks whether the delete button is shown, so the Show and Hide triggers fire once per
@@ -214,10 +216,10 @@ public class SectionExercises : MonoBehaviour, IRefresher, IDeletable
     {
         try
         {
-            // The saved record is removed before the file; if the file delete throws, the record
-            // is already gone and the error is only logged.
-            SaveManager.Instance.RemoveExercise(filepath);
+            // The file is deleted before the saved record is removed; if the file delete throws,
+            // the record stays and the error is only logged.
             IOOperations.DeleteFileOrFolder(filepath);
+            SaveManager.Instance.RemoveExercise(filepath);
         }
         catch (Exception e)
         {
@@ -330,9 +332,10 @@ public class SectionExercises : MonoBehaviour, IRefresher, IDeletable
             {
                 if (paths[i].IsArchivePath())
                 {
-                    // Every archive is extracted into the same temporary cache folder, each in its
-                    // own coroutine.
-                    StartCoroutine(UnzipExercises(paths[i], Application.temporaryCachePath));
+                    // Every archive is extracted into its own folder in the temporary cache, each in
+                    // its own coroutine.
+                    unzipsRunning++;
+                    StartCoroutine(UnzipExercises(paths[i], Path.Combine(Application.temporaryCachePath, Guid.NewGuid().ToString("N"))));
                 }
                 else
                 {
@@ -361,23 +364,26 @@ public class SectionExercises : MonoBehaviour, IRefresher, IDeletable
             yield return null;
         }
         Debug.Log("Thread died");
-        ImportUnzippedFiles();
+        ImportUnzippedFiles(location);
     }
 
-    private void ImportUnzippedFiles()
+    private void ImportUnzippedFiles(string location)
     {
         if (isImportingFiles)
         {
-            // Collects every allowed file under the cache, including subfolders, and imports it as
-            // if picked by hand; a nested archive starts another unzip.
-            string[] files = GetFilesRecursively(Application.temporaryCachePath);
+            // Collects every allowed file under the archive's folder, including subfolders, and
+            // imports it as if picked by hand; a nested archive starts another unzip.
+            string[] files = GetFilesRecursively(location);
             ImportAllSelectedPaths(files);
         }
-        // The flag is cleared and the cache emptied afterwards, so a second archive finishing
-        // later finds no flag and imports nothing.
-        isImportingFiles = false;
-        LoadingPopup.Instance.Hide();
-        EmptyTemporaryCache();
+        // The flag is cleared and the cache emptied once the last archive started, nested ones
+        // included, is imported.
+        if (--unzipsRunning == 0)
+        {
+            isImportingFiles = false;
+            LoadingPopup.Instance.Hide();
+            EmptyTemporaryCache();
+        }
         RefreshExerciseButtons();
     }
 

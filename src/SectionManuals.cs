@@ -152,6 +152,10 @@ public class SectionManuals : MonoBehaviour, IRefresher, IDeletable
         {
             ShowManualsList();
         }
+        else
+        {
+            ShowNoManualsText();
+        }
     }
 
     private void DestroyManuals()
@@ -161,6 +165,7 @@ public class SectionManuals : MonoBehaviour, IRefresher, IDeletable
         {
             Destroy(content.transform.GetChild(i).gameObject);
         }
+        manualButtonScripts.Clear();
     }
     private void SetManualTitleText(GameObject manual, int manualID)
     {

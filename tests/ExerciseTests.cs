@@ -190,11 +190,19 @@ public class ExerciseTests : SceneTest
         File.WriteAllText(Path.Combine(content, "serie", "exo.html"), Page("Fractions"));
         File.WriteAllText(Path.Combine(content, "serie", "communs", "style.css"), "body {}");
         File.WriteAllText(Path.Combine(content, "index.html"), Page("Sommaire"));
+        // selected together with another archive, and holding one
+        string inner = Path.Combine(Root, "inner"), other = Path.Combine(Root, "other");
+        Directory.CreateDirectory(inner);
+        Directory.CreateDirectory(other);
+        File.WriteAllText(Path.Combine(inner, "calcul.pdf"), "%PDF");
+        File.WriteAllText(Path.Combine(other, "lettre.docx"), "docx");
+        ZipFile.CreateFromDirectory(inner, Path.Combine(content, "niveau2.zip"));
+        ZipFile.CreateFromDirectory(other, Path.Combine(usb, "autre.zip"));
         string zip = Path.Combine(usb, "serie.zip");
         ZipFile.CreateFromDirectory(content, zip);
         Load(ContentHandler.EXERCISES_SCROLL_VIEW);
 
-        AnswerDialog(usb, "serie.zip");
+        AnswerDialog(usb, "serie.zip", "autre.zip");
         Exercises.OnImportFromUSBClicked();
         Assert.True(LoadingPopup.Instance.gameObject.activeSelf);
         Assert.True(RunUntil(() => !LoadingPopup.Instance.gameObject.activeSelf));
@@ -202,9 +210,9 @@ public class ExerciseTests : SceneTest
         Assert.True(File.Exists(user + "exo/exo.html"));
         Assert.True(File.Exists(user + "exo/communs/style.css"));
         Assert.False(Directory.Exists(user + "index"));
-        Assert.Equal(new[] { "exo.html" }, SaveManager.Instance.AllExercises.Select(e => e.ExerciseFileName));
+        Assert.Equal(new[] { "calcul.pdf", "exo.html", "lettre.docx" }, SaveManager.Instance.AllExercises.Select(e => e.ExerciseFileName).OrderBy(n => n));
         Assert.Empty(Directory.GetFileSystemEntries(Application.temporaryCachePath));
-        Assert.Equal(new[] { "Fractions" }, Buttons().Select(b => b.buttonText.text));
+        Assert.Equal(new[] { "Fractions", "calcul", "lettre" }, Buttons().Select(b => b.buttonText.text));
     }
 
     static string DropboxInfo(params string[] paths)

@@ -58,6 +58,15 @@ public class NavigationTests : SceneTest
         Assert.False(Title(Section.EXERCISES).activeSelf);
     }
 
+    [Fact]
+    public void BackWithNoHistoryAndReloadingTheShownScreenKeepAScreen()
+    {
+        Click(Left.OnBackClicked);
+        Load(ContentHandler.INTRO_SCREEN);
+        Assert.Equal(ContentHandler.INTRO_SCREEN, Content.CurrentScreenName);
+        Assert.True(Content.CurrentScreen != null);
+    }
+
     // Webview screens: the section's dark colour at a third of its alpha.
     [Theory]
     [InlineData(ContentHandler.LOGIN_SCREEN, "001100", 24, 107, 187, 255)]

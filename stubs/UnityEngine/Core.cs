@@ -293,11 +293,12 @@ namespace UnityEngine
     }
 
     /// <summary>Loads file URLs at once (the only ones the program asks for).</summary>
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly byte[] bytes;
         public string text { get { return bytes == null ? string.Empty : System.Text.Encoding.UTF8.GetString(bytes); } }
         public override bool keepWaiting { get { return false; } }
+        public void Dispose() { }
 
         public WWW(string url)
         {
