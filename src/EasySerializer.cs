@@ -51,13 +51,10 @@ public class EasySerializer
         }
         BinaryFormatter bf = new BinaryFormatter();
         bf.Binder = new VersionDeserializationBinder();
-        object ob;
         using (saveFile)
         {
-            ob = bf.Deserialize(saveFile);
+            return bf.Deserialize(saveFile);
         }
-
-        return ob;
     }
 
     #region Internal Static Functions

@@ -270,8 +270,7 @@ namespace PritaDex
         {
             SetStoragePath(mPermanentStoragePath);
             m_save = LoadSave(mPermanentStoragePath);
-            m_save.Remove(key);
-            WriteSave(m_save);
+            RemoveItemFromCurrentSave(key);
         }
 
         /// <summary>
