@@ -1,4 +1,4 @@
-// J4-J8: create an account, log in, reset the password, log out, server unreachable; the posts under them.
+// Create an account, log in, reset the password, log out, server unreachable; the posts under them.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -175,7 +175,7 @@ public class AccountOfflineTests : AccountTestBase
     }
 }
 
-/// <summary>The posts under J4-J8, against a socket server that gives each connection one answer.</summary>
+/// <summary>The posts under the account jobs, against a socket server that gives each connection one answer.</summary>
 public class PostTests
 {
     readonly List<string> requestLines = new List<string>();

@@ -1,4 +1,4 @@
-// J26-J31: the components on GameObjects of the stand-in engine, in the start's scene.
+// The components on GameObjects of the stand-in engine, in the start's scene.
 using System;
 using System.Collections.Generic;
 using Bitmap = System.Drawing.Bitmap;
@@ -35,7 +35,7 @@ public class ComponentTests : SceneTest
         return go.GetComponent<T>();
     }
 
-    // ---- J26 mobile browser ----
+    // ---- mobile browser ----
     Browser pageOfWebview;
     InAppBrowserBridge bridge;
 
@@ -103,7 +103,7 @@ public class ComponentTests : SceneTest
         Assert.Empty(StoredItems(code));
     }
 
-    // ---- J27 Dropbox ----
+    // ---- Dropbox ----
     DropBoxConnector2 Dropbox()
     {
         string box = Path.Combine(Root, "dropbox");
@@ -173,7 +173,7 @@ public class ComponentTests : SceneTest
         Assert.Equal(back, DropBoxConnector2.CurrentPath);
     }
 
-    // ---- J28 file browser samples (real Windows Forms dialogs) ----
+    // ---- file browser samples (real Windows Forms dialogs) ----
     static IEnumerable<Forms.Control> Controls(Forms.Control c)
     {
         return c.Controls.Cast<Forms.Control>().SelectMany(x => new[] { x }.Concat(Controls(x)));
@@ -233,7 +233,7 @@ public class ComponentTests : SceneTest
         Assert.Equal("Example text created by StandaloneFileBrowser", open.output.text);
     }
 
-    // ---- J29 calendar ----
+    // ---- calendar ----
     [Fact]
     public void CalendarShowsTodaysMonthAndMovesBetweenMonths()
     {
@@ -261,7 +261,7 @@ public class ComponentTests : SceneTest
         Assert.Equal("24 " + today.AddMonths(-1).ToString("MMMM") + " " + today.AddMonths(-1).Year, calendar.dateLabel.text);
     }
 
-    // ---- J30 password icons ----
+    // ---- password icons ----
     [Fact]
     public void PasswordIconsFillTheFirstEmptySlotAndChosenOnesEmptyIt()
     {
@@ -287,7 +287,7 @@ public class ComponentTests : SceneTest
         Assert.Equal("Star,Moon,Tree", state());
     }
 
-    // ---- J31 button extension and section colouring ----
+    // ---- button extension and section colouring ----
     static ButtonExtension TaggedButton(string tag, out Image image, out Text text)
     {
         var ext = On<ButtonExtension>(typeof(Button), typeof(Image));

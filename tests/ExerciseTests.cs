@@ -1,4 +1,4 @@
-// J14-J20, J23: the exercises screen, imports through the real Windows Forms dialog,
+// The exercises screen, imports through the real Windows Forms dialog,
 // delete, open, print and reimport, for a user set on GameManager.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// J32-J36: the static helpers and small classes, called directly.
+// The static helpers and small classes, called directly.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,7 +27,7 @@ public class LibraryTests : IDisposable
         try { Directory.Delete(root, true); } catch (IOException) { }
     }
 
-    // ---- J32 common ----
+    // ---- common ----
     [Fact]
     public void EncryptedPlayerPrefsRoundTrip()
     {
@@ -108,7 +108,7 @@ public class LibraryTests : IDisposable
         Assert.True(manager == null);
     }
 
-    // ---- J33 pi_convert (French culture: decimal comma) ----
+    // ---- pi_convert (French culture: decimal comma) ----
     [Fact]
     public void ConvertParsesAndFormats()
     {
@@ -144,7 +144,7 @@ public class LibraryTests : IDisposable
         finally { Thread.CurrentThread.CurrentCulture = culture; }
     }
 
-    // ---- J34 EasySerializer ----
+    // ---- EasySerializer ----
     [Fact]
     public void SerializerRoundTripsThroughAFile()
     {
@@ -156,7 +156,7 @@ public class LibraryTests : IDisposable
         Assert.Null(EasySerializer.DeserializeObjectFromFile(Path.Combine(root, "missing.bin")));
     }
 
-    // ---- J35 Raltevo ----
+    // ---- Raltevo ----
     [Fact]
     public void OrderByOrdinalPutsUpperCaseFirstAndKeepsCaseTiesInOrder()
     {
@@ -167,7 +167,7 @@ public class LibraryTests : IDisposable
         Assert.Equal(new[] { "Z", "b", "B", "a" }, words.OrderByOrdinalDescending(w => w, true));
     }
 
-    // ---- J36 pi_config ----
+    // ---- pi_config ----
     [Fact]
     public void ConfigLoadsFromItsFileAndCreatesItOnFirstRun()
     {

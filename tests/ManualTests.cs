@@ -1,4 +1,4 @@
-// J9-J13: list, download, open, move an exercise to the workbook, delete a manual.
+// List, download, open, move an exercise to the workbook, delete a manual.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -207,7 +207,7 @@ public class ManualTests : SceneTest, IClassFixture<ServerFixture>
     }
 }
 
-/// <summary>J10/J8: the server is unreachable during a download.</summary>
+/// <summary>The server is unreachable during a download.</summary>
 public class ManualOfflineTests : SceneTest
 {
     [Fact]

@@ -1,4 +1,4 @@
-// J1-J3: start, navigation, quit.
+// Start, navigation, quit.
 using System.Collections;
 using System.Diagnostics;
 using System.Linq;

@@ -1,5 +1,5 @@
-// J21-J25: workbook days (J21), saves taking turns (J12, J21), teacher comments (J22), page storage (J24),
-// WebviewJSRegistering (J25).
+// Workbook days, saves taking turns, teacher comments, page storage and
+// WebviewJSRegistering.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,7 +61,7 @@ public class WorkbookTests : SceneTest
             return ((Dictionary<string, byte[]>)new BinaryFormatter().Deserialize(file)).Keys.OrderBy(k => k).ToArray();
     }
 
-    // J21: the latest day first; days are calendar days whatever the time; previous and next go to the
+    // the latest day first; days are calendar days whatever the time; previous and next go to the
     // nearest day with work; buttons are half-alpha until corrected.
     [Fact]
     public void BookViewShowsLatestDayThenPreviousAndNext()
@@ -98,7 +98,7 @@ public class WorkbookTests : SceneTest
         Assert.Equal(new[] { "Calcul", "Lecture" }, Titles());
     }
 
-    // J12, J21: the task thread saves the list while the main thread saves a move; reads wait too.
+    // the task thread saves the list while the main thread saves a move; reads wait too.
     [Fact]
     public void SavesFromTwoThreadsTakeTurns()
     {
@@ -123,7 +123,6 @@ public class WorkbookTests : SceneTest
         Assert.Empty(errors);
     }
 
-    // J22
     [Fact]
     public void TeacherCommentsPerPageAreSavedAndQuitReturnsToTheDay()
     {
@@ -168,7 +167,7 @@ public class WorkbookTests : SceneTest
         Assert.Equal(255, Alpha("Problème"));
     }
 
-    // J22: back stops at page 0; next waits for the page's answer to the .pagefin check, which comes on a
+    // back stops at page 0; next waits for the page's answer to the .pagefin check, which comes on a
     // later frame, reaches the last of 3 pages and stops there; one comment a page; restart goes back to
     // page 0; leaving the default text does not mark the exercise corrected.
     [Fact]
@@ -210,7 +209,6 @@ public class WorkbookTests : SceneTest
         Assert.Equal(0, webview.CurrentPage);
     }
 
-    // J24
     [Fact]
     public void PageStorageIsKeptAndSetAgainOnNextLoad()
     {
@@ -235,7 +233,7 @@ public class WorkbookTests : SceneTest
         Assert.DoesNotContain(browser.Scripts, s => s.Contains("setItem(\""));
     }
 
-    // J24: the loader made at "Selection Menu" opens the first exercise, sets the store into it, then goes.
+    // the loader made at "Selection Menu" opens the first exercise, sets the store into it, then goes.
     [Fact]
     public void SelectionMenuLoaderOpensFirstExerciseThenDestroysItself()
     {
@@ -254,7 +252,6 @@ public class WorkbookTests : SceneTest
         Assert.True(loader == null);
     }
 
-    // J24
     [Fact]
     public void DeleteExerciseSaveRemovesOnlyThatExercisesKey()
     {
@@ -280,7 +277,6 @@ public class WorkbookTests : SceneTest
         return view;
     }
 
-    // J25
     [Fact]
     public void JSRegisteringBindsExerciseButtonsAndPrints()
     {
@@ -300,7 +296,6 @@ public class WorkbookTests : SceneTest
         Assert.Contains(print, Application.OpenedURLs);
     }
 
-    // J25
     [Fact]
     public void JSRegisteringInWorkbookBindsNextBackAndHidesErase()
     {
