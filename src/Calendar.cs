@@ -56,16 +56,16 @@ public class Calendar : MonoBehaviour
     void CreateCalendar(DateTime month)
     {
         curDisplay = month;
-        int dayss = GetDays(curDisplay.DayOfWeek);
+        int weekday = GetDays(curDisplay.DayOfWeek);
         int n = 0;
 
-        if (dayss > 0)
+        if (weekday > 0)
         {
-            n = (dayss - 1);
+            n = (weekday - 1);
         }
         else
         {
-            n = dayss;
+            n = weekday;
         }
 
 
@@ -168,16 +168,16 @@ public class Calendar : MonoBehaviour
     void CreateDisplay()
     {
         curDisplay = iMonth;
-        int dayss = GetDays(curDisplay.DayOfWeek);
+        int weekday = GetDays(curDisplay.DayOfWeek);
         int n = 0;
 
-        if (dayss > 0)
+        if (weekday > 0)
         {
-            n = (dayss - 1);
+            n = (weekday - 1);
         }
         else
         {
-            n = dayss;
+            n = weekday;
         }
 
 

@@ -37,18 +37,18 @@ public class CallbackParser : MonoBehaviour
         if (args.Length == 0) return;
 
         string method = args[0];
-        string[] skippedMethod = args.Skip(1).ToArray();
-        string argss = string.Empty;
-        foreach (var arg in skippedMethod)
+        string[] methodArgs = args.Skip(1).ToArray();
+        string joinedArgs = string.Empty;
+        foreach (var arg in methodArgs)
         {
             Debug.Log("ARGUMENT = " + arg);
-            argss += arg;
+            joinedArgs += arg;
         }
 
         if (unityCallbacks.Exists(m => m == method))
         {
-            Debug.Log("Method found: WebviewManager." + method + "(). Will call with arguments: " + argss);
-            typeWebview.GetMethod(method).Invoke(webview, skippedMethod);
+            Debug.Log("Method found: WebviewManager." + method + "(). Will call with arguments: " + joinedArgs);
+            typeWebview.GetMethod(method).Invoke(webview, methodArgs);
         }
     }
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class TaskDownloadManual : Task
 {
-    private const string URL_MANUALS = "pinet-manual.php";
+    private const string URL_MANUAL = "pinet-manual.php";
     private const string TYPE = "TaskDownloadManual";
 
     /// <summary>
@@ -24,7 +24,7 @@ public class TaskDownloadManual : Task
     /// </summary>
     protected override string PageURL
     {
-        get { return URL_MANUALS; }
+        get { return URL_MANUAL; }
     }
 
     /// <summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class TaskResetPassword : Task
 {
-    private const string URL_LOGIN = "pinet-account-reset.php";
+    private const string URL_RESET_PASSWORD = "pinet-account-reset.php";
     public const string TYPE = "TaskResetPassword";
 
     public TaskResetPassword(string email)
@@ -17,7 +17,7 @@ public class TaskResetPassword : Task
     /// </summary>
     protected override string PageURL
     {
-        get { return URL_LOGIN; }
+        get { return URL_RESET_PASSWORD; }
     }
 
     /// <summary>

@@ -8,8 +8,8 @@ using UnityEngine;
 public class pi_manual
 {
     private int _id;
-    private string _label = string.Empty;
-    private string _classGrade;
+    private string _title = string.Empty;
+    private string _schoolYear;
     private string _discipline;
     private string _date;
     private bool _downloadable;
@@ -31,14 +31,14 @@ public class pi_manual
 
     public string Title
     {
-        get { using (TimedLock.Lock(_syncRoot)) { return _label; } }
-        set { using (TimedLock.Lock(_syncRoot)) { _label = value; } }
+        get { using (TimedLock.Lock(_syncRoot)) { return _title; } }
+        set { using (TimedLock.Lock(_syncRoot)) { _title = value; } }
     }
 
     public string SchoolYear
     {
-        get { using (TimedLock.Lock(_syncRoot)) { return _classGrade; } }
-        set { using (TimedLock.Lock(_syncRoot)) { _classGrade = value; } }
+        get { using (TimedLock.Lock(_syncRoot)) { return _schoolYear; } }
+        set { using (TimedLock.Lock(_syncRoot)) { _schoolYear = value; } }
     }
 
     public string Discipline
