@@ -73,21 +73,21 @@ public class BrowserMobile : MonoBehaviour, IBrowser
 
     public void AttachCallbackToButton(Action unityCallback, string jQueryElement)
     {
-        InAppBrowser.ExecuteJS("$('#" + jQueryElement + "').click(function () { window.__cfCsSendToUnity__(3, '" + unityCallback.Method.Name + "') })");
+        InAppBrowser.ExecuteJS("$('#" + jQueryElement + "').click(function () { window.__cfCsSendToUnity__(" + CODE_CALLBACK + ", '" + unityCallback.Method.Name + "') })");
     }
 
     public void AttachCallbackToButton(Action unityCallback, string[] jQueryElements)
     {
         for (int i = 0; i < jQueryElements.Length; i++)
         {
-            InAppBrowser.ExecuteJS("$('#" + jQueryElements[i] + "').click(function () { window.__cfCsSendToUnity__(3, '" + unityCallback.Method.Name + "') })");
+            InAppBrowser.ExecuteJS("$('#" + jQueryElements[i] + "').click(function () { window.__cfCsSendToUnity__(" + CODE_CALLBACK + ", '" + unityCallback.Method.Name + "') })");
         }
     }
     
     public void AttachCallbackToButtonInIndex(Action<string> unityCallback, string jQueryElement, string jsReturnArgs)
     {
         // Ici, string.Empty peut devenir 'item' par exemple pour récupérer le parametre 'item' dans le href de la page index au  moment du chargmeent.
-        InAppBrowser.ExecuteJS("$('#" + jQueryElement + "').click(function () { window.__cfCsSendToUnity__(3, '" + unityCallback.Method.Name + SEPARATOR + "' + "+ jsReturnArgs+"); });");
+        InAppBrowser.ExecuteJS("$('#" + jQueryElement + "').click(function () { window.__cfCsSendToUnity__(" + CODE_CALLBACK + ", '" + unityCallback.Method.Name + SEPARATOR + "' + "+ jsReturnArgs+"); });");
     }
 
     public void InsertButtonAndAttachCallback(Action unityCallback, string jQueryElementName, string buttonText, string jQueryInsertBeforeElement)
@@ -120,12 +120,12 @@ public class BrowserMobile : MonoBehaviour, IBrowser
     public void ExecuteJS(Action unityCallback, string jsCode)
     {
         InAppBrowser.ExecuteJS(jsCode);
-        InAppBrowser.ExecuteJS("window.__cfCsSendToUnity__(3, '" + unityCallback.Method.Name + "');");
+        InAppBrowser.ExecuteJS("window.__cfCsSendToUnity__(" + CODE_CALLBACK + ", '" + unityCallback.Method.Name + "');");
     }
 
     public void ExecuteJS(Action<string> unityCallback, string jsCode)
     {
-        InAppBrowser.ExecuteJS("window.__cfCsSendToUnity__(3, '"+ unityCallback.Method.Name + SEPARATOR + "' + "+ jsCode + ");");
+        InAppBrowser.ExecuteJS("window.__cfCsSendToUnity__(" + CODE_CALLBACK + ", '"+ unityCallback.Method.Name + SEPARATOR + "' + "+ jsCode + ");");
     }
 
     public void MoveToCahier()

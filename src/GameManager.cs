@@ -11,7 +11,7 @@ using System.Threading;
 /// </summary>
 public class GameManager : MonoBehaviour
 {
-    private const int MAX_TRY = 2;
+    public const int MAX_TRY = 2;
     private const int RETRY_DELAY_MS = 200;
 
     private static GameManager instance;

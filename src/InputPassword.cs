@@ -29,7 +29,7 @@ public class InputPassword : MonoBehaviour
     /// </summary>
     public void OnChosenIconClicked()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < selectedPasswords.Length; i++)
         {
             if (selectedPasswords[i].name == UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name)
             {
@@ -44,7 +44,7 @@ public class InputPassword : MonoBehaviour
     /// </summary>
     private bool hasEmptySlot()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < selectedPasswords.Length; i++)
         {
             if (!selectedPasswords[i].interactable)
             {
@@ -72,7 +72,7 @@ public class InputPassword : MonoBehaviour
     /// </summary>
     private void SetupEmptyPassword()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < selectedPasswords.Length; i++)
         {
             selectedPasswords[i] = GameObject.Find("Pass" + (i + 1)).GetComponent<Button>();
             selectedPasswords[i].interactable = false;

@@ -84,7 +84,7 @@ public class MobileSaver : UnityEngine.MonoBehaviour
     /// </summary>
     void OverrideWebStorageAPI(ref string code)
     {
-        code += "window.__parseAndSend__ = function () { var msg = '';  for(var i in arguments) {if(msg!=='') msg+='" + BrowserMobile.SEPARATOR + "'; msg+=arguments[i];}  window.__cfCsSendToUnity__(1, msg );  };";
+        code += "window.__parseAndSend__ = function () { var msg = '';  for(var i in arguments) {if(msg!=='') msg+='" + BrowserMobile.SEPARATOR + "'; msg+=arguments[i];}  window.__cfCsSendToUnity__(" + BrowserMobile.CODE_SAVER + ", msg );  };";
         // Coherence entre Unity et JS, le setItem JS envoi le retour de la methode à Unity
         code += "window.__cfLocalStorageSetItem__ = window.Storage.prototype.setItem.bind(window.localStorage);";
         code += "window.Storage.prototype.setItem = function (k, v) {" +

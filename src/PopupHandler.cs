@@ -18,7 +18,7 @@ public class PopupHandler : Singleton<PopupHandler>
     /// </summary>
     public GameObject Display(string name)
     {
-        GameObject popup = Instantiate(Resources.Load(POPUPS_PATH + name) as GameObject) as GameObject;
+        GameObject popup = Instantiate(Resources.Load(POPUPS_PATH + name) as GameObject);
         popup.transform.SetParent(transform, false);
         current = popup;
         return popup;

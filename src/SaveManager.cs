@@ -285,14 +285,14 @@ public class SaveManager : MonoBehaviour, IRefresher {
     /// Each call creates a new loader instance from the prefab.
     /// </summary>
     public void DeleteExerciseSave(ExerciseItem exercise) {
-        GameObject webInitObject = Instantiate(WebviewSaveLoaderPrefab) as GameObject;
+        GameObject webInitObject = Instantiate(WebviewSaveLoaderPrefab);
         WebviewLocalStorageInit webInit = webInitObject.GetComponent<WebviewLocalStorageInit>();
         webInit.InitStorage();
         webInit.RemoveItemFromLocalSave(exercise.Key);
     }
 
     public void RefreshLocalStorage() {
-        GameObject webInitObject = Instantiate(WebviewSaveLoaderPrefab) as GameObject;
+        GameObject webInitObject = Instantiate(WebviewSaveLoaderPrefab);
         WebviewLocalStorageInit webInit = webInitObject.GetComponent<WebviewLocalStorageInit>();
         webInit.InitAndDestroy();
     }

@@ -214,7 +214,7 @@ public class Task
             {
                 ReadStatus();
             }
-            else if (TryCount == 2)
+            else if (TryCount == GameManager.MAX_TRY)
             {
                 HTTPFail(ShouldShowConnectionErrors());
             }

@@ -305,7 +305,7 @@ namespace PritaDex
                 }
                 if (obj.GetType().Equals(typeof(bool)))
                 {
-                    return new JSONNode((bool)obj); ;
+                    return new JSONNode((bool)obj);
                 }
                 else if (obj.GetType().Equals(typeof(double)))
                 {
