@@ -21,9 +21,9 @@ public class pinet
             Uri u = new Uri(url);
             // Appends the seconds since the Unix epoch as a "timecache" query value (after "&" when
             // the URL already has a query), so each instance posts to a different URL and caches
-            // do not reuse a response. If the URL
-            // fails to parse, the error is logged and _url stays null; GetCnx then rejects the
-            // null URL with "BAD URL", so the post fails without throwing.
+            // do not reuse a response. If the URL fails to parse, the error is logged and _url
+            // stays null; GetCnx then rejects the null URL with "BAD URL", so the post fails
+            // without throwing.
             _url = new Uri(u.AbsoluteUri + (u.Query.Length > 0 ? "&" : "?") + "timecache=" + (int)((DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds));
         }
         catch (Exception e)
