@@ -233,12 +233,6 @@ public class WebviewJSRegistering : MonoBehaviour
 		browser.EvalJS ("$('.pagefin').css('display')").Then (displayStatusNode => {
 			// SetTotalPages receives the CSS display value of .pagefin as a string.
 			SetTotalPages(displayStatusNode.Value.ToString());
-			// Next moves on only once the page has answered whether this is its last page.
-			if (!IsLastPage ()) {
-				currentPage += 1;
-				ShowComment ();
-				HideOupsButton ();
-			}
 		});
 	}
 
@@ -246,6 +240,11 @@ public class WebviewJSRegistering : MonoBehaviour
 	{
 		commentBox.SaveCommentOfCurrentPage ();
 		CheckIfLastPage ();
+		if (!IsLastPage ()) {
+			currentPage += 1;
+			ShowComment ();
+			HideOupsButton ();
+		}
 	}
 
 	void ClickedBack ()

@@ -215,6 +215,12 @@ public class WebviewManager : MonoBehaviour
 	{
 		commentBox.SaveCommentOfCurrentPage ();
 		CheckIfLastPage ();
+		// Next stops advancing once currentPage equals totalPages.
+		if (!IsLastPage ()) {
+			currentPage += 1;
+			ShowComment ();
+			HideOupsButton ();
+		}
 	}
 	public void ClickedBack ()
 	{
@@ -246,13 +252,6 @@ public class WebviewManager : MonoBehaviour
 			// "block" means the end marker is visible, so the current page is recorded as the
 			// last.
 			totalPages = currentPage;
-		}
-		// Next moves on only once the page has answered whether this is its last page, and stops
-		// once currentPage equals totalPages.
-		if (!IsLastPage ()) {
-			currentPage += 1;
-			ShowComment ();
-			HideOupsButton ();
 		}
 	}
 

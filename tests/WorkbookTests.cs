@@ -167,9 +167,9 @@ public class WorkbookTests : SceneTest
         Assert.Equal(255, Alpha("Problème"));
     }
 
-    // back stops at page 0; next waits for the page's answer to the .pagefin check, which comes on a
-    // later frame, reaches the last of 3 pages and stops there; one comment a page; restart goes back to
-    // page 0; leaving the default text does not mark the exercise corrected.
+    // back stops at page 0; the page moves on Next itself and answers the .pagefin check for the page it
+    // then shows, on a later frame; next reaches the last of 3 pages and stops there; one comment a page;
+    // restart goes back to page 0; leaving the default text does not mark the exercise corrected.
     [Fact]
     public void PagesStopAtEndsAndDefaultCommentIsNoCorrection()
     {
@@ -189,17 +189,17 @@ public class WorkbookTests : SceneTest
         webview.commentBox.commentInput.text = "Observations:  ";
         webview.commentBox.OnEndTyping();
         Assert.False(item.IsCorrected);
-        for (shown = 0; shown < 2; shown++)
+        for (shown = 1; shown <= 2; shown++)
         {
             browser.CallFunction("CallClickedNext");
             Engine.RunFrame();
-            Assert.Equal(shown + 1, webview.CurrentPage);
+            Assert.Equal(shown, webview.CurrentPage);
             Assert.Equal("Observations: ", comment.text);
-            comment.text = "Observations: page " + (shown + 1);
+            comment.text = "Observations: page " + shown;
             webview.commentBox.OnEndTyping();
         }
+        shown = 2;
         browser.CallFunction("CallClickedNext");
-        Assert.Equal(2, webview.CurrentPage);
         Engine.RunFrame();
         Assert.Equal(2, webview.CurrentPage);
         Assert.Equal("Observations: page 2", comment.text);
