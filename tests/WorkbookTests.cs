@@ -146,7 +146,6 @@ public class WorkbookTests : SceneTest
         Assert.Equal("Observations: ", comment.text);
 
         browser.CallFunction("CallClickedNext");
-        Engine.RunFrame();
         Assert.Equal(1, webview.CurrentPage);
         comment.text = "Observations: très bien";
         webview.commentBox.OnEndTyping();
@@ -157,7 +156,6 @@ public class WorkbookTests : SceneTest
         browser.CallFunction("CallClickedBack");
         Assert.Equal("Observations: ", comment.text);
         browser.CallFunction("CallClickedNext");
-        Engine.RunFrame();
         Assert.Equal("Observations: très bien", comment.text);
 
         browser.CallFunction("CallAskedToQuitWebview");
